@@ -1,0 +1,17 @@
+using System.CodeDom.Compiler;
+using System.Windows.Markup;
+using Oblatix.CyveTor.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
+{
+    public partial class AddExchangeCalendarSourceTimelineView : ViewControl, IComponentConnector
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML; behaviour lives in the view model.
+        /// </summary>
+        public AddExchangeCalendarSourceTimelineView()
+        {
+            InitializeComponent();
+        }
+    }
+}

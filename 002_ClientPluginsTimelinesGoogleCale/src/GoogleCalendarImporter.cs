@@ -1,0 +1,72 @@
+using System.Linq;
+using System;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarImporter
+    {
+        private readonly GoogleCalendarService _googleCalendarService;
+
+        public GoogleCalendarImporter(GoogleCalendarService googleCalendarService)
+        {
+            _googleCalendarService = googleCalendarService;
+        }
+
+        public Activity[] GetEvents(
+            string timelineKey,
+            Func<Group> createGroup,
+            Func<Activity> createActivity,
+            string[] calendarIds,
+            DateTime from,
+            DateTime to)
+        {
+            // Each calendar group yields one group object shared by all of its events; groups with
+            // no events still create a group but contribute no activities.
+            return _googleCalendarService.GetActivities(timelineKey, from, to, calendarIds)
+                .SelectMany(calendarGroup =>
+                {
+                    var group1 = createGroup();
+
+                    group1.Id = calendarGroup.Id;
+                    // The group key mirrors the calendar id, so the same calendar maps to the same
+                    // key on every import.
+                    group1.Key = group1.Id;
+                    group1.Label = calendarGroup.Title;
+                    group1.Color = calendarGroup.Color;
+
+                    return calendarGroup.CalendarEvents
+                        .Where(t => !t.IsAllDay || (t.StartTime <= from && t.EndTime >= to))
+                        .Select(t =>
+                        {
+                            var activity1 = createActivity();
+
+                            activity1.Key = t.Id;
+                            activity1.Label = t.Summary;
+                            // Location is appended directly after the description with no
+                            // separator; a null description with a location yields just the
+                            // location.
+                            activity1.Tags = t.Description + (string.IsNullOrEmpty(t.Location) ? "" : "" + t.Location + "");
+                            activity1.Group = group1;
+                            if (t.IsAllDay)
+                            {
+                                activity1.StartTime = from;
+                                activity1.EndTime = to;
+                                activity1.IsGroup = false;
+                            }
+                            else
+                            {
+                                // Timed events are clipped to the period: an event 08:00–10:00
+                                // requested for 09:00–17:00 becomes 09:00–10:00.
+                                activity1.StartTime = from > t.StartTime ? from : t.StartTime;
+                                activity1.EndTime = to < t.EndTime ? to : t.EndTime;
+                            }
+
+                            return activity1;
+                        });
+                }).ToArray();
+        }
+    }
+}

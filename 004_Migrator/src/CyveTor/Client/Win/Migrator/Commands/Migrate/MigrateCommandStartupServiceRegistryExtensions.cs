@@ -1,0 +1,18 @@
+using Oblatix.CyveTor.Shared.StartupServices;
+using Shared.Storage;
+using Shared.Storage.DatabaseInitialization;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate
+{
+    public static class MigrateCommandStartupServiceRegistryExtensions
+    {
+        public static IStartupServiceRegistry AddMigrateCommandStartupServices(this IStartupServiceRegistry startupServiceRegistry)
+        {
+            return startupServiceRegistry
+                .Add<MigrateConfigurationStartupService>()
+                .Add<StorageConfigurationService>()
+                .Add<DatabaseInitializationService>()
+                .Add<MigrationStartupService>();
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Oblatix.CyveTor.Shared.Helpers;
+using Oblatix.CyveTor.Shared.StartupServices;
+using Shared.Storage;
+using Shared.Storage.Databases;
+using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+{
+	internal partial class MigrationStartupService : IStartupService
+	{
+		private async Task<Tuple<ChangeLog, EntityKeyItem[]>> MigrateChangeLogAsync(Timeline timeline, IDatabaseTransaction transaction, int processedCount, int totalCount, SourceTimeline source, Dictionary<int, int> activityIdMap, CancellationToken cancellationToken)
+		{
+			var settings = new MigrationSettings();
+			settings.Owner = this;
+			settings.Timeline = timeline;
+			settings.CancellationToken = cancellationToken;
+			settings.Transaction = transaction;
+
+			using (CommandBuilder.Begin(ResourceLoader.LookupString(19325), null))
+			{
+				var context = new MigrationContext();
+				context.Settings = settings;
+				MigrationLog.Info(ResourceLoader.LookupString(19284), timeline.Key.Value.ToString());
+				// Returns null rather than a tuple when nothing was processed, so callers must
+				// check for null.
+				if (processedCount == 0)
+					return null;
+
+				// The step's share scales with processedCount / totalCount; totalCount must not be
+				// zero.
+				context.Progress = progressReport.CreateStep(processedCount, ConstantHelper.GetScale(3) * processedCount / totalCount);
+
+				context.ChangeLog = await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
+				var timelineIdMap = new Dictionary<int, int>();
+				var parentIdMap = new Dictionary<int, int>();
+				var activityTypeMap = new Dictionary<int, int>();
+				var nameMap = new Dictionary<int, string>();
+				context.Changes = new List<Change>();
+				var keyMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+				var tagMap = new Dictionary<string, int>();
+				context.SavedCount = 0;
+				context.ChangeCount = 0;
+				context.EntityKeys = new List<EntityKeyItem>();
+				Action<Change> changeHandler = context.AddChange;
+
+				var timelineChanges = CreateTimelineChanges(source.Key, timeline.Key, timelineIdMap, parentIdMap, nameMap, keyMap, cancellationToken);
+
+				var firstChange = timelineChanges.FirstOrDefault();
+				RandomSequence firstSequence = firstChange == null ? null : firstChange.Sequence;
+				var lastChange = timelineChanges.LastOrDefault();
+				RandomSequence lastSequence = lastChange == null ? null : lastChange.Sequence;
+				var maxSequence = timelineChanges.Any() ? timelineChanges.Max(ActivityPredicates.Instance.ChangeSortKey) : 0;
+				EnumerableHelper.Each(timelineChanges, changeHandler);
+
+				var tagChanges = CreateTagChanges(source.Key, source.Id, timelineIdMap, lastSequence, maxSequence, cancellationToken);
+				if (firstSequence == null)
+				{
+					var firstTagChange = tagChanges.FirstOrDefault();
+					firstSequence = firstTagChange == null ? null : firstTagChange.Sequence;
+				}
+				var lastTagChange = tagChanges.LastOrDefault();
+				// Keeps the timeline's last sequence when there are no tag changes.
+				lastSequence = (lastTagChange == null ? null : lastTagChange.Sequence) ?? lastSequence;
+				// The maximum is replaced by the tag maximum only when tags exist, so it is never
+				// reset to zero.
+				maxSequence = tagChanges.Any() ? tagChanges.Max(ActivityPredicates.Instance.ChangeSortKeyAlt) : maxSequence;
+				EnumerableHelper.Each(tagChanges, changeHandler);
+
+				var writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
+				Task pendingSave = null;
+				try
+				{
+					foreach (var batch in EnumerableHelper.Batch(sourceDatabaseReader.ReadActivities(source.Id, cancellationToken), ConstantHelper.GetValue(17)))
+					{
+						// The write scope opened before the loop, or at the end of the previous
+						// pass, is closed here so it covers only the time spent waiting on the
+						// reader.
+						writeScope.Dispose();
+						writeScope = null;
+
+						using (CommandBuilder.Begin(ResourceLoader.LookupString(19279), null))
+						{
+							var activityChanges = CreateActivityChanges(source.Key, timeline.Key, batch, timelineIdMap, parentIdMap, activityTypeMap, nameMap, keyMap, tagMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
+							// Keeps the first sequence found among timeline or tag changes; it
+							// falls back to the first activity change only when neither produced
+							// one.
+							firstSequence = firstSequence ?? activityChanges.First().Sequence;
+							lastSequence = activityChanges.Last().Sequence;
+							maxSequence = activityChanges.Max(ActivityPredicates.Instance.ChangeSortKeyLast);
+							EnumerableHelper.Each(activityChanges, changeHandler);
+						}
+
+						using (CommandBuilder.Begin(ResourceLoader.LookupString(19377), null))
+						{
+							// Waits for the previous batch's save before starting another, since
+							// both saves work on the same context change list and saved count.
+							if (pendingSave != null)
+								await pendingSave.ConfigureAwait(false);
+						}
+
+						// Starts this batch's save without waiting, so reading and building the
+						// next batch overlaps with it; at most one save is in flight because the
+						// previous one is awaited first.
+						pendingSave = Task.Run(new Func<Task>(context.SaveAsync), cancellationToken);
+						writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
+					}
+				}
+				finally
+				{
+					// Null when the loop ended after the scope was disposed; otherwise this closes
+					// the scope opened after the last batch or before an empty loop.
+					writeScope?.Dispose();
+				}
+
+				// The save started for the last batch is still running after the loop and must
+				// finish before the final save reads the saved count.
+				using (CommandBuilder.Begin(ResourceLoader.LookupString(19377), null))
+				{
+					if (pendingSave != null)
+						await pendingSave.ConfigureAwait(false);
+				}
+
+				using (CommandBuilder.Begin(ResourceLoader.LookupString(19208), null))
+				{
+					// Final save for changes still held in the context, starting from the count
+					// already saved in the background.
+					var saveResult = await SaveChangesAsync(transaction, context.Changes, context.SavedCount, context.ChangeLog.TableName, context.ChangeLog.ChangeLog.Id, true, cancellationToken).ConfigureAwait(false);
+					context.SavedCount = saveResult.Item1;
+				}
+
+				ProgressReporters.Report(context.Progress, processedCount);
+
+				// The change log's sequence range is updated only when some change produced a
+				// first sequence.
+				if (firstSequence != null)
+				{
+					var updatedChangeLog = new SqlChangeLog(context.ChangeLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxChangeId(maxSequence), context.ChangeLog.TableName);
+					context.ChangeLog = await targetCoreDatabase.UpdateChangeLogAsync(transaction, updatedChangeLog, cancellationToken).ConfigureAwait(false);
+				}
+
+				// Runs only when at least one change was saved.
+				if (context.SavedCount > 0)
+					await targetCoreDatabase.ExecuteAsync(transaction, string.Concat(ResourceLoader.LookupString(19374), context.ChangeLog.ChangeLog.Id, ResourceLoader.LookupString(19356)), context.SavedCount, cancellationToken).ConfigureAwait(false);
+
+				return Tuple.Create(context.ChangeLog.ChangeLog, context.EntityKeys.ToArray());
+			}
+		}
+	}
+}

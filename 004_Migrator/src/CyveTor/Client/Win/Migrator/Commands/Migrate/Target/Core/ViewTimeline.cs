@@ -1,0 +1,40 @@
+using System;
+using CyveTor.Client.Win.Migrator.Extensions;
+using System.Collections.Generic;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
+{
+    /// <summary>
+    /// Target-side row for one timeline; the plugin helpers decide its key, source address, schema
+    /// name and property set.
+    /// </summary>
+    public class ViewTimeline
+    {
+        public int TimelineId { get; set; }
+
+        public string TimelineKey { get; set; }
+
+        public string SchemaName { get; set; }
+
+        public string BaseSchemaName { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public int DisplayOrder { get; set; }
+
+        public string SourceType { get; set; }
+
+        public string SourceAddress { get; set; }
+
+        public int UpdateInterval { get; set; }
+
+        public string Timestamp { get; set; }
+
+        public DateTime UpdatedUtcTime { get; set; }
+
+        /// <summary>
+        /// Plugin-specific settings; stays null for source types that get no property set.
+        /// </summary>
+        public Dictionary<string, object> Properties { get; set; }
+    }
+}

@@ -1,0 +1,126 @@
+using System.Linq;
+using System.Threading;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DeviceInformation;
+using Oblatix.CyveTor.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
+using Shared.Storage.AppSettings;
+using Shared.Storage.Databases.Sql;
+using Shared.Storage.QuickBooksSettings;
+using Shared.Storage.Sqlite;
+using Shared.Storage.Timelines;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using Shared.Storage.Timesheets;
+
+internal partial class MigrationStartupService : IStartupService
+{
+    /// <summary>
+    /// Target-side stores and the source reader are injected or built once here and used by the
+    /// migration steps; only the source SQLite database is opened by this class itself.
+    /// </summary>
+    private readonly TargetCoreDatabase targetCoreDatabase;
+
+    private readonly IDeviceInfoReader deviceInfoReader;
+
+    private readonly ISqlDatabase sqlDatabase;
+
+    private readonly ITimelineService timelineService;
+
+    private readonly IChangeLogEntityKeyIndexDatabase changeLogEntityKeyIndex;
+
+    private readonly GlobalAppSettings globalAppSettings;
+
+    private readonly ProgressReport progressReport;
+
+    private readonly StatisticsDatabase statisticsDatabase;
+
+    private readonly TimesheetDatabase timesheetDatabase;
+
+    private readonly LastActiveTagDatabase lastActiveTagDatabase;
+
+    private readonly RecentSearchesDatabase recentSearchesDatabase;
+
+    private readonly QuickBooksSettingsDatabase quickBooksSettingsDatabase;
+
+    private readonly SettingsDatabase settingsDatabase;
+
+    private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
+
+    private readonly TagCombinationListDatabase tagCombinationListDatabase;
+
+    private readonly SourceMigrationContext migrationContext;
+
+    private readonly SourceDatabaseReader sourceDatabaseReader;
+
+    /// <summary>
+    /// Caps reported progress below 100 percent, leaving the remainder for work after the copy
+    /// steps finish.
+    /// </summary>
+    private const double MaxProgressPercent = 95;
+
+    public MigrationStartupService(MigrateConfiguration configuration, SqliteSqlDatabaseProvider databaseProvider, TargetCoreDatabase TargetCore, IDeviceInfoReader reader, ITimelineService Time, IChangeLogEntityKeyIndexDatabase entityKeyIndex, GlobalAppSettings GlobalSettings, ProgressReport ProgressRep, StatisticsDatabase Stats, TimesheetDatabase Timesheet, LastActiveTagDatabase LastTag, RecentSearchesDatabase RecentSearch, QuickBooksSettingsDatabase QuickBooks, SettingsDatabase Settings, TagSourceInstanceDatabase TagSource, TagCombinationListDatabase Combination, SourceMigrationContext context)
+    {
+        targetCoreDatabase = TargetCore;
+        // The connection string comes from the global settings and is a format string; the
+        // configured source directory fills its placeholder, so the source database path follows
+        // the user's chosen directory.
+        sqlDatabase = databaseProvider.GetDatabase(string.Format(GlobalSettings.Snapshot.Get<string>("KeyValueDatabaseConnection"), configuration.SourceDirectory));
+        deviceInfoReader = reader;
+        timelineService = Time;
+        changeLogEntityKeyIndex = entityKeyIndex;
+        globalAppSettings = GlobalSettings;
+        progressReport = ProgressRep;
+        statisticsDatabase = Stats;
+        timesheetDatabase = Timesheet;
+        lastActiveTagDatabase = LastTag;
+        settingsDatabase = Settings;
+        recentSearchesDatabase = RecentSearch;
+        quickBooksSettingsDatabase = QuickBooks;
+        tagSourceInstanceDatabase = TagSource;
+        tagCombinationListDatabase = Combination;
+        migrationContext = context;
+        // The reader is chosen from the source device and directory, so both must be set in the
+        // configuration before this service is resolved.
+        sourceDatabaseReader = CyveTor.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader.GetReader(configuration.SourceDevice, configuration.SourceDirectory);
+    }
+
+    /// <summary>
+    /// The settings are passed by ref because Set returns a new settings value; the caller's
+    /// variable is replaced only when something is written.
+    /// </summary>
+    private void ApplyTagShortcuts(ref Oblatix.CyveTor.Shared.DynamicSettings settings, CancellationToken cancellationToken)
+    {
+        using (CommandBuilder.Begin(ResourceLoader.LookupString(18709), null))
+        {
+            TagShortcut[] array = sourceDatabaseReader.GetTagShortcuts(cancellationToken);
+            // An empty shortcut list leaves the key untouched, so any existing value in the target
+            // settings is kept rather than overwritten with nothing.
+            if (array.Any())
+            {
+                settings = settings.Set(ResourceLoader.LookupString(18690), array);
+            }
+        }
+    }
+
+    private void ApplyPinnedTags(ref Oblatix.CyveTor.Shared.DynamicSettings settings, CancellationToken cancellationToken)
+    {
+        using (CommandBuilder.Begin(ResourceLoader.LookupString(18815), null))
+        {
+            PinnedTag[] pinnedTags = sourceDatabaseReader.GetPinnedTags(cancellationToken);
+            // Unlike the shortcuts, only null is skipped here, so an empty pinned-tag array is
+            // still written and replaces any existing value.
+            if (pinnedTags != null)
+            {
+                settings = settings.Set(ResourceLoader.LookupString(18798), pinnedTags);
+            }
+        }
+    }
+}

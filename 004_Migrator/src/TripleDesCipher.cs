@@ -1,0 +1,29 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+internal static class TripleDesCipher
+{
+    internal static string EncryptTripleDes(string data)
+    {
+        var des = new TripleDESCryptoServiceProvider();
+        var key = "E/Konceno89c djokgre".Select(x => (byte)x).ToArray();
+        var iv = "INekevbc".Select(x => (byte)x).ToArray();
+        var enc = des.CreateEncryptor(key, iv);
+        var clearText = Convert.FromBase64String(data);
+        var cipherText = enc.TransformFinalBlock(clearText, 0, clearText.Length);
+        return Encoding.UTF8.GetString(cipherText);
+    }
+
+    internal static string DecryptTripleDes(string encrypted)
+    {
+        var des = new TripleDESCryptoServiceProvider();
+        var key = "E/Konceno89c djokgre".Select(x => (byte)x).ToArray();
+        var iv = "INekevbc".Select(x => (byte)x).ToArray();
+        var enc = des.CreateDecryptor(key, iv);
+        var encryptedBytes = Encoding.UTF8.GetBytes(encrypted);
+        var clearBytes = enc.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
+        return Convert.ToBase64String(clearBytes);
+    }
+}
