@@ -23,11 +23,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             {
                 Id = googleEvent.Id,
                 Description = googleEvent.Description,
-                EndTime = (googleEvent.End.DateTime ?? DateTime.Parse(googleEvent.End.Date,null, System.Globalization.DateTimeStyles.AdjustToUniversal)).ToLocalTime(),
+                EndTime = (googleEvent.End.DateTime ?? DateTime.Parse(googleEvent.End.Date,null, System.Globalization.DateTimeStyles.AssumeLocal)).ToLocalTime(),
                 Summary = googleEvent.Summary,
                 Location = googleEvent.Location,
                 IsAllDay = googleEvent.Start.DateTime == null,
-                StartTime = (googleEvent.Start.DateTime ?? DateTime.Parse(googleEvent.Start.Date,null, System.Globalization.DateTimeStyles.AdjustToUniversal)).ToLocalTime()
+                StartTime = (googleEvent.Start.DateTime ?? DateTime.Parse(googleEvent.Start.Date,null, System.Globalization.DateTimeStyles.AssumeLocal)).ToLocalTime()
             };
         }
     }

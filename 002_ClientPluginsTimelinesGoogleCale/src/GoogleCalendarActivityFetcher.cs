@@ -32,12 +32,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				// every call goes back to the importer.
 				Activity[] currentActivities =
 					googleCalendarImporter.GetActivities(
-						((GoogleCalendarTimeline)timeline).Calendar,
+						((GoogleCalendarTimeline)timeline).InputPassword,
 						() =>
 							this.timelineEntityFactory.Create<Group>(timeline),
 						() =>
 							this.timelineEntityFactory.Create<Activity>(timeline),
-						((GoogleCalendarTimeline)timeline).EventQuery,
+						((GoogleCalendarTimeline)timeline).CalendarsToShow,
 						Utils.DateFromTimeInt(currentDate),
 						Utils.DateFromTimeInt(currentDate + 1));
 				for (int i = 0; i < currentActivities.Length; i++)

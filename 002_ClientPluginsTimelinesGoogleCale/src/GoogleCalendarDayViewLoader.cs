@@ -52,9 +52,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			{
 				var calendarTimeline = (GoogleCalendarTimeline)timeline;
 				var activities =
-					this.googleCalendarImporter.GetActivities(calendarTimeline.Calendar,
+					this.googleCalendarImporter.GetActivities(calendarTimeline.InputPassword,
 						() => this.timelineEntityFactory.Create<Group>(timeline),
-						() => this.timelineEntityFactory.Create<Activity>(timeline), calendarTimeline.EventQuery, fromLocalTime,
+						() => this.timelineEntityFactory.Create<Activity>(timeline), calendarTimeline.CalendarsToShow, fromLocalTime,
 						toLocalTime);
 
 				onLoadComplete(new Dictionary<Timeline, DayViewLoadResult>

@@ -1,5 +1,6 @@
 using System.Linq;
 using System;
+using System.Threading.Tasks;
 using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
@@ -15,7 +16,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             _googleCalendarService = googleCalendarService;
         }
 
-        public Activity[] GetEvents(
+        public Activity[] GetActivities(
             string timelineKey,
             Func<Group> createGroup,
             Func<Activity> createActivity,
@@ -25,7 +26,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         {
             // Each calendar group yields one group object shared by all of its events; groups with
             // no events still create a group but contribute no activities.
-            return _googleCalendarService.GetActivities(timelineKey, from, to, calendarIds)
+            return Task.Run(() => _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds)).GetAwaiter().GetResult()
                 .SelectMany(calendarGroup =>
                 {
                     var group1 = createGroup();

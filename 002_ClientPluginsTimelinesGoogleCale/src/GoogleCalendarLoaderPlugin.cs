@@ -79,7 +79,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     () => translator.Translate("CyveTor.Plugin.GoogleCalendar.Name"),
                     3)
                 .HelpTopic(WebTopics.HelpAddGoogleTimeline)
-                .Icon("pack://application:,,,/ClientPlugins.Timelines.GoogleCalendar;component/GoogleCalendarActivityFetcher16).png")
+                .Icon("pack://application:,,,/ClientPlugins.Timelines.GoogleCalendar;component/GoogleCalendar16.png")
                 .Description(() => translator.Translate("CyveTor.Plugin.GoogleCalendar.Name")));
 
             // The activity fetcher is built once here and reused for every fetch of this source

@@ -106,10 +106,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 var events = await GetCalendarEvents(serviceGoogle, item.Id, from, to);
                 CalendarGroup groupItem = new CalendarGroup()
 			    {
-                    GroupId = item.Id,
-                    GroupName = item.Summary,
-			        GroupColor = CalendarColors[item.ColorId].Background.ToRgbColor(),                  
-                    Calendars = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
+                    Id = item.Id,
+                    Title = item.Summary,
+			        Color = CalendarColors[item.ColorId].Background.ToRgbColor(),                  
+                    CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray()
 			    };
 
                 groupResult.Add(groupItem);
@@ -136,6 +136,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 		public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
 		{
+			if (_calendarColors == null)
+				await GetColors(timelineKey);
+
 			var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
 			var service = new CalendarService(new BaseClientService.Initializer
@@ -146,8 +149,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			
 			var calendarList = await service.CalendarList.List().ExecuteAsync();
 
-			// _calendarColors must already be filled by GetColors before this runs, or the lookup
-			// in the mapper fails on null.
 			GoogleCalendarListItem[] googleCalendarList = calendarList.Items.Select(m => GoogleCalendarListItemFromCalendarListEntry(m)).ToArray();
 
 			return googleCalendarList;
@@ -159,10 +160,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 			return new GoogleCalendarListItem
 			{
-				IsSelected = true,
+				IsChecked = true,
 				Id = calendarListEntry.Id,
-				Color = colorObj.ToRgbColor(),
-                Title = calendarListEntry.Summary
+				BackgroundColor = new System.Windows.Media.SolidColorBrush(GoogleColorToColor(colorObj.ToRgbColor())),
+                Summary = calendarListEntry.Summary
 			};
 		}
 

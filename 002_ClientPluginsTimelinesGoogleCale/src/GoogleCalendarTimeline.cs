@@ -14,6 +14,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar
       set { this["group-color"] = value; }
     }
 
+    /// <summary>
+    /// The key under which the wizard stored this timeline's Google sign-in token.
+    /// </summary>
+    public string InputPassword
+    {
+      get { return this.GetPropertyValueOrDefault<string>("input-password"); }
+      set { this["input-password"] = value; }
+    }
+
     public string[] CalendarsToShow
     {
       // Both accessors share the "calendars-to-show" key; a rename must change both.

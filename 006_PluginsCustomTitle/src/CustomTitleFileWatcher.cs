@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Oblatix.CyveTor.Shared.Logging;
 
 namespace Plugins.CustomTitle
 {
@@ -21,6 +22,16 @@ namespace Plugins.CustomTitle
 			this.customTitleFileDirectory = Path.GetDirectoryName(path);
 			// For a file at a drive root this is null and Start fails into the log.
 			this.customTitleFileParentDirectory = Path.GetDirectoryName(this.customTitleFileDirectory);
+		}
+
+		public static CustomTitleFileWatcher Create(string path)
+		{
+			return new CustomTitleFileWatcher(path);
+		}
+
+		public bool EnableRaisingEvents
+		{
+			set { if (value) Start(); else Stop(); }
 		}
 
 		public void Start()

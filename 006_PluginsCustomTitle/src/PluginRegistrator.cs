@@ -3,6 +3,7 @@ using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System.Diagnostics;
 using System.IO;
 using Oblatix.CyveTor.Shared.Plugins;
+using CyveTor.Client.Tracker.Win.Tracker;
 using Path = System.IO.Path;
 namespace Plugins.CustomTitle
 {

@@ -11,6 +11,10 @@ internal static class Program
         switch (args.Length > 0 ? args[0] : "")
         {
             // plug-ins
+            case "google": return GoogleHost.Run(rest);
+            case "exchange": return ExchangeHost.Run(rest);
+            case "customtitle": return CustomTitleHost.Run(rest);
+            case "outlook": return OutlookHost.Run(rest);
             default:
                 Console.WriteLine("usage: PluginHost <plug-in> [arguments]  (see README)");
                 return 1;

@@ -4,6 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Oblatix.CyveTor.Client.ActivityTimelines;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Common.Core;
+using Oblatix.CyveTor.Common.Localization;
+using Oblatix.CyveTor.Common.Servers.Repositories;
+using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Shared.Ioc;
 using Oblatix.CyveTor.Shared.ObjectBuilding;
 using Oblatix.CyveTor.Shared.Plugins;
@@ -61,6 +67,16 @@ namespace Oblatix.CyveTor.Client
             instances[typeof(IServiceLocator)] = this;
             instances[typeof(IObjectBuilder)] = this;
             instances[typeof(PluginHost)] = this;
+            var timelines = new TimelineRegistry();
+            instances[typeof(TimelineRegistry)] = timelines;
+            instances[typeof(ITimelineTypeRegistry)] = timelines;
+            instances[typeof(ITimelineFactory)] = timelines;
+            instances[typeof(ITimelineEntityFactory)] = timelines;
+            var sources = new SourceTypeRegistry();
+            instances[typeof(SourceTypeRegistry)] = sources;
+            instances[typeof(ISourceTypeRegistry)] = sources;
+            instances[typeof(ITranslator)] = Loc.Translator;
+            instances[typeof(IPasswordEncryptor)] = new PasswordEncryptor();
         }
 
         public void RegisterInstance<T>(T instance) where T : class => instances[typeof(T)] = instance;

@@ -126,9 +126,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			var isNewTimeline = GetState().Timeline == null;
 			if (!isNewTimeline)
 			{
-				Title = string.IsNullOrEmpty(GetState().Timeline.Description)
+				Title = string.IsNullOrEmpty(GetState().Timeline.Name)
 					? _("GoogleCalendarImport_AddGoogleCalander")
-					: GetState().Timeline.Description;
+					: GetState().Timeline.Name;
 				await LoadCalendarsAsync();
 			}
 			// Re-authorizing is only offered for a new timeline; an existing one keeps its stored
@@ -186,15 +186,15 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			else
 			{
 				CalendarList = await googleCalendarService.GetCalendarList(timeline.InputPassword);
-				if (timeline.ImportedCalendars != null)
+				if (timeline.CalendarsToShow != null)
 				{
 					// Ticks previously imported calendars; ids no longer on the account are simply
 					// dropped on save.
 					EnumerableHelper.Each<GoogleCalendarListItem>(CalendarList, item =>
 					{
-						if (timeline.ImportedCalendars.Contains(item.CalendarId))
+						if (timeline.CalendarsToShow.Contains(item.Id))
 						{
-							item.IsSelected = true;
+							item.IsChecked = true;
 						}
 					});
 				}
@@ -212,7 +212,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> TryAuthorizeAsync(CancellationToken cancellationToken)
 		{
-			var credential = await googleCalendarService.AuthorizeAsync(Username, cancellationToken);
+			var credential = await googleCalendarService.GetCredentialsAsync(Username, cancellationToken);
 			_googleUserCredential = credential;
 			return _googleUserCredential != null;
 		}
@@ -231,26 +231,24 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			{
 				if (_googleUserCredential == null)
 					return false;
-				timeline = (GoogleCalendarTimeline)timelineFactory.CreateConnection("GoogleCalendar", "Google Calendar");
-				timeline.SetInputUsername("GoogleCalendar");
+				timeline = (GoogleCalendarTimeline)timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google Calendar");
 				// The random per-page Username doubles as the stored credential key; saving it as
 				// InputPassword lets a reopened timeline fetch its calendar list with the same
 				// key.
-				timeline.SetInputPassword(Username);
-				timeline.SetAccessToken("");
+				timeline.InputPassword = Username;
 			}
 
-			timeline.SetDescription(string.IsNullOrEmpty(Title) ? _("GoogleCalendarImport_AddGoogleCalander") : Title);
+			timeline.Name = string.IsNullOrEmpty(Title) ? _("GoogleCalendarImport_AddGoogleCalander") : Title;
 			// Every timeline saved here, new or edited, gets a 15-minute sync interval.
-			timeline.SetSyncInterval(TimeSpan.FromMinutes(15));
-			var selectedCalendars = CalendarList.Where(item => item.IsSelected).ToArray();
+			timeline.UpdateInterval = TimeSpan.FromMinutes(15);
+			var selectedCalendars = CalendarList.Where(item => item.IsChecked).ToArray();
 			if (!selectedCalendars.Any())
 			{
 				Error = new Exception("Select at least one calendar.");
 				CanMoveToNextPageIsAllowed = true;
 				return false;
 			}
-			timeline.SetImportedCalendars(selectedCalendars.Select(item => item.CalendarId).ToArray());
+			timeline.CalendarsToShow = selectedCalendars.Select(item => item.Id).ToArray();
 
 			// Decides between add and update by whether the wizard began with a timeline.
 			if (GetState().Timeline == null)

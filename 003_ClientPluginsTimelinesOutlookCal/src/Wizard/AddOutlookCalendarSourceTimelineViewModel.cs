@@ -150,7 +150,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         public override void OnViewLoaded(bool isReloaded)
         {
             base.OnViewLoaded(isReloaded);
-            List<OutlookCalendarModelItem> outlookCalendarModelItems = OutlookCalendarService.GetCalendarFolders().Select(f => new OutlookCalendarModelItem { OutlookCalendarFolder = f }).ToList();
+            List<OutlookCalendarModelItem> outlookCalendarModelItems = OutlookCalendarImporter.GetAllCalendarFolders().Select(f => new OutlookCalendarModelItem { OutlookCalendarFolder = f }).ToList();
             this.OutlookCalendars = outlookCalendarModelItems;
             // With exactly one calendar it is preselected, because the picker is hidden then and
             // the user could not tick it.
@@ -171,7 +171,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // TotalMinutes is a double, so a stored interval such as 90 seconds shows as "1.5"
                 // and then fails the integer parse in CheckAsync, which resets it to "5".
                 this.UpdateInterval = this.State.Timeline.UpdateInterval.TotalMinutes.ToString();
-                this.UseCategories = TimelineConverter.GetUseCategories((OutlookCalendarTimeline)this.State.Timeline);
+                this.UseCategories = ((OutlookCalendarTimeline)this.State.Timeline).UseCategories;
             }
             // MultipleCalendars is computed, so it is raised by hand once the list has been
             // replaced.
@@ -224,8 +224,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 {
                     // A new timeline is created only when the wizard was not opened on an existing
                     // one; otherwise the existing instance is updated in place.
-                    timeline = (OutlookCalendarTimeline)this._timelineFactory.CreateTimeline("OutlookCalendar.Integrated", "OutlookCalendar.Integrated");
-                    timeline.TypeName = "OutlookCalendar.Integrated";
+                    timeline = (OutlookCalendarTimeline)this._timelineFactory.CreateTimeline(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName);
+                    timeline.TypeName = OutlookCalendarLoaderPlugin.TimelineTypeName;
                 }
                 else
                 {
@@ -236,8 +236,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // The interval was already validated by CheckAsync, so int.Parse here only sees an
                 // integer string; "15" gives 15 minutes. Zero or negative values are not rejected.
                 timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(this.UpdateInterval) ? 5 : int.Parse(this.UpdateInterval));
-                timeline.SetCalendars(calendars);
-                timeline.SetUseCategories(this.UseCategories);
+                timeline.OutlookCalendars = calendars;
+                timeline.UseCategories = this.UseCategories;
                 // A successful save clears any error left on the timeline by an earlier failed
                 // update.
                 timeline.ErrorMessage = "";
@@ -245,7 +245,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 DateTimeOffset now = Clock.Now;
                 // Entries are built at once for a window from now to one day later, so the
                 // timeline has content before its first scheduled update.
-                CalendarTimelineBuilder.Build(
+                OutlookCalendarImporter.GetEvents(
                     calendars,
                     this.UseCategories,
                     () => this._timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>((Oblatix.CyveTor.Plugins.Timelines.Timeline)timeline),
@@ -282,8 +282,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 // SingleOrDefault throws if two saved calendars share an id, and that exception
                 // reaches the catch in MoveNext.
-                OutlookCalendar outlookCalendar = TimelineCalendarSource.GetCalendars((OutlookCalendarTimeline)this.State.Timeline).SingleOrDefault(
-                    c => string.Equals(c.Id, includedCalendar));
+                OutlookCalendar outlookCalendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(
+                    c => string.Equals(c.OutlookCalendarId, includedCalendar));
                 if (outlookCalendar != null)
                 {
                     return outlookCalendar.Color;
@@ -295,15 +295,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         private bool IsInSettingsTimeline(OutlookCalendarModelItem outlookCalendarModelItem)
         {
             // Matches on folder id only, so a renamed Outlook folder stays selected.
-            return TimelineCalendarSource.GetCalendars((OutlookCalendarTimeline)this.State.Timeline).Any(c => string.Equals(c.Id, outlookCalendarModelItem.OutlookCalendarFolder.Id));
+            return ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.Any(c => string.Equals(c.OutlookCalendarId, outlookCalendarModelItem.OutlookCalendarFolder.OutlookFolderId));
         }
 
         private OutlookCalendar ConvertToOutlookCalendar(OutlookCalendarModelItem outlookCalendarModelItem)
         {
             OutlookCalendar outlookCalendar = new OutlookCalendar();
             outlookCalendar.Name = outlookCalendarModelItem.OutlookCalendarFolder.Name;
-            outlookCalendar.Id = outlookCalendarModelItem.OutlookCalendarFolder.Id;
-            outlookCalendar.Color = this.GetCalendarColor(outlookCalendarModelItem.OutlookCalendarFolder.Id);
+            outlookCalendar.OutlookCalendarId = outlookCalendarModelItem.OutlookCalendarFolder.OutlookFolderId;
+            outlookCalendar.Color = this.GetCalendarColor(outlookCalendarModelItem.OutlookCalendarFolder.OutlookFolderId);
             return outlookCalendar;
         }
 

@@ -71,7 +71,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Backup
 					format =>
 					{
 						Output.WriteLine(format);
-					});
+					}, arguments.DatabaseDirectory);
 			}
 			catch (Exception ex)
 			{

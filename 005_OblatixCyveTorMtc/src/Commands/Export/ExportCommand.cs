@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -105,7 +106,7 @@ namespace Oblatix.CyveTor.Mtc.Commands.Export
 
 				// Order is always ascending and overnight inactivity is never shown from the
 				// command line.
-				await ExportAsync(arguments.TimelineSchema, arguments.FilePath, arguments.From, arguments.To,
+				await ExportAsync(arguments.TimelineSchema, Path.GetFullPath(arguments.FilePath), arguments.From, arguments.To,
 					arguments.Delimiter, true, arguments.QueryText, false, cancellationToken).ConfigureAwait(false);
 			}
 			catch (OperationCanceledException ex) when (ex.CancellationToken == cancellationToken)

@@ -1,0 +1,27 @@
+using Oblatix.CyveTor.Mtc.Outputs;
+
+namespace Oblatix.CyveTor.Mtc
+{
+	/// <summary>
+	/// The output every command writes to; lines go to the installed <see cref="IOutput"/>.
+	/// </summary>
+	public static class Output
+	{
+		private static IOutput _output = new ConsoleOutput();
+
+		public static void Initialize(IOutput output)
+		{
+			_output = output;
+		}
+
+		public static void WriteLine()
+		{
+			_output.WriteLine("");
+		}
+
+		public static void WriteLine(string format, params object[] args)
+		{
+			_output.WriteLine(format, args);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Oblatix.CyveTor.Shared.UserSettings.Dto.Common
+{
+	public enum ExportFileDelimiter
+	{
+		Comma,
+		Tab
+	}
+}
