@@ -12,6 +12,8 @@ using Shared.Storage;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
 
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
+
 internal partial class MigrationStartupService : IStartupService
 {
 	void ApplyLastSourceId(ref DynamicSettings settings, CancellationToken cancellationToken)
@@ -37,7 +39,7 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (this.Log(nameof(SyncServerSettings)))
 		{
-			var serializedSettings = this.sourceDatabaseReader.GetSerializedSettingsValue<int?, SettingsServerDto[]>(this.migrationContext, migration, cancellationToken);
+			var serializedSettings = ServerSettingsMigrator.MigrateSettings(this.sourceDatabaseReader, this.migrationContext, migration, cancellationToken);
 			var autoSelectFirstAvailableActiveTagSetting = serializedSettings.Item1;
 			var clientSettings = serializedSettings.Item2;
 			var clientSettingsHasValue = clientSettings.Any();
@@ -46,7 +48,7 @@ internal partial class MigrationStartupService : IStartupService
 			if (!clientSettingsHasValue)
 				return;
 
-			ToaValidate(migration, autoSelectFirstAvailableActiveTagSetting);
+			migration.SetPrimaryServer(autoSelectFirstAvailableActiveTagSetting);
 			// A non-empty list must contain the device-name entry; First throws otherwise.
 			var deviceNameClientSetting = clientSettings.First(cs => cs.Key == ClientSettingsConfig.DeviceNameClientSettingName);
 			settings = settings.Set(ClientSettingsConfig.DeviceNameClientSettingName, deviceNameClientSetting);
@@ -72,14 +74,14 @@ internal partial class MigrationStartupService : IStartupService
 		{
 			var requiredFolderKeys = new[]
 				{
-					DocumentFolderKeys.WebSites.GetKeyHash(),
-					DocumentFolderKeys.Files.GetKeyHash(),
+					DocumentFolderKeys.WebSites,
+					DocumentFolderKeys.Files,
 				};
 			var foldersById = this.sourceDatabaseReader
-				.ReadFoldersByKeyHashes(requiredFolderKeys, cancellationToken)
-				.ToDictionary(_ => _.folderId);
+				.GetFolders(requiredFolderKeys, cancellationToken)
+				.ToDictionary(_ => _.FolderId);
 			var folderKeysNotFoundInSourceDatabase = requiredFolderKeys
-				.Where(requiredFolderKey => foldersById.Values.All(folder => folder.keyHash != requiredFolderKey))
+				.Where(requiredFolderKey => foldersById.Values.All(folder => folder.Key != requiredFolderKey))
 				.Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash)
 				.ToArray();
 			// Fails before any change is read, listing the missing folders by display key.
@@ -90,24 +92,24 @@ internal partial class MigrationStartupService : IStartupService
 			int numberOfItemsProcessedSoFar = 0;
 			// Folders are visited in the order of requiredFolderKeys, not dictionary order. The
 			// last event id and the item count carry on from one folder to the next.
-			foreach (var folder in requiredFolderKeys.Select(key => foldersById.Values.First(sourceFolder => sourceFolder.keyHash == key)))
-				TryAddFolderChange(databasePath, folder.folderId, existingActiveTagIdsInNewDevice, foldersById, migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+			foreach (var folder in requiredFolderKeys.Select(key => foldersById.Values.First(sourceFolder => sourceFolder.Key == key)))
+				TryAddFolderChange(databasePath, folder.FolderId, existingActiveTagIdsInNewDevice, foldersById, migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
 			return migratedChanges.ToArray();
 		}
 		Change[] HandleComputerUsageFolderPeeks()
 		{
 			var requiredGroups = new[]
 					{
-						ComputerUsageKeys.Active.GetKeyHash(),
-						ComputerUsageKeys.Away.GetKeyHash(),
-						ComputerUsageKeys.SessionLocked.GetKeyHash(),
-						ComputerUsageKeys.PowerOff.GetKeyHash(),
+						ComputerUsageKeys.Active,
+						ComputerUsageKeys.Away,
+						ComputerUsageKeys.SessionLocked,
+						ComputerUsageKeys.PowerOff,
 					};
 			var groupsById = this.sourceDatabaseReader
-				.ReadGroupsByKeyHashes(requiredGroups, cancellationToken)
-				.ToDictionary(_ => _.groupId);
+				.GetGroups(requiredGroups, cancellationToken)
+				.ToDictionary(_ => _.GroupId);
 			var groupKeysNotFoundInSourceDatabase = requiredGroups
-					.Where(requiredGroup => groupsById.Values.All(group => group.keyHash != requiredGroup))
+					.Where(requiredGroup => groupsById.Values.All(group => group.Key != requiredGroup))
 					.Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash)
 					.ToArray();
 			if (groupKeysNotFoundInSourceDatabase.Any())
@@ -115,8 +117,8 @@ internal partial class MigrationStartupService : IStartupService
 			// Only folder groups that already have an entry in existingActiveTagIdsInNewDevice are
 			// looked up.
 			var folderGroupIds = groupsById.Values
-				.Where(group => group.folderGroupId != null)
-				.Select(group => group.folderGroupId.Value)
+				.Where(group => group.FolderId != null)
+				.Select(group => group.FolderId.Value)
 				.Distinct()
 				.Where(groupId => existingActiveTagIdsInNewDevice.ContainsKey(groupId))
 				.ToArray();
@@ -124,12 +126,12 @@ internal partial class MigrationStartupService : IStartupService
 			// Without matching groups the reader is not called. ToDictionary throws if two folders
 			// share a group id.
 			if (folderGroupIds.Any())
-				foldersByGroupId.AddRange(this.sourceDatabaseReader.ReadFoldersByGroupIds(folderGroupIds, cancellationToken).ToDictionary(_ => _.groupId));
+				foldersByGroupId.AddRange(this.sourceDatabaseReader.GetFolders(folderGroupIds, cancellationToken).ToDictionary(_ => _.FolderId));
 			var migratedChanges = new List<Change>();
 			RandomSequence lastSeenEventId = null;
 			int numberOfItemsProcessedSoFar = 0;
-			foreach (var requiredGroup in requiredGroups.Select(key => groupsById.Values.First(group => group.keyHash == key)))
-				MigrateComputerUsageFolderTo(databasePath, schema, requiredGroup.groupId, existingActiveTagIdsInNewDevice, groupIdMapping, tagPathsByTagId, groupsById, foldersByGroupId, migratedChanges, existingTagIdsByTagPath, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+			foreach (var requiredGroup in requiredGroups.Select(key => groupsById.Values.First(group => group.Key == key)))
+				MigrateComputerUsageFolderTo(databasePath, schema, requiredGroup.GroupId, existingActiveTagIdsInNewDevice, groupIdMapping, tagPathsByTagId, groupsById, foldersByGroupId, migratedChanges, existingTagIdsByTagPath, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
 			return migratedChanges.ToArray();
 		}
 	}
@@ -137,9 +139,9 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (this.Log(nameof(ReadDocumentFolderChanges)))
 		{
-			var sourceFolders = this.sourceDatabaseReader.ReadFolders(activeFolderIdInNewDevice, cancellationToken).ToArray();
+			var sourceFolders = this.sourceDatabaseReader.GetFolders(activeFolderIdInNewDevice, cancellationToken).ToArray();
 			var folderGroupIds = sourceFolders
-				.Select(_ => _.groupId)
+				.Select(_ => _.FolderId)
 				.Distinct()
 				.Where(groupId => existingTagIdsInNewDevice.ContainsKey(groupId))
 				.ToArray();
@@ -151,7 +153,7 @@ internal partial class MigrationStartupService : IStartupService
 			// Every folder is tried, but the lookup passed along holds only folders in mapped
 			// groups.
 			foreach (var groupFolder in sourceFolders)
-				TryAddFolderChange(databasePath, groupFolder.folderId, existingTagIdsInNewDevice, sourceFolders.Where(folder => folderGroupIds.Contains(folder.groupId)).ToDictionary(_ => _.folderId), migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+				TryAddFolderChange(databasePath, groupFolder.FolderId, existingTagIdsInNewDevice, sourceFolders.Where(folder => folderGroupIds.Contains(folder.FolderId)).ToDictionary(_ => _.FolderId), migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
 			return migratedChanges.ToArray();
 		}
 	}

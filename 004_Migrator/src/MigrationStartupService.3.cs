@@ -11,6 +11,8 @@ using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
 
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
+
 internal partial class MigrationStartupService : IStartupService
 {
 	private Change[] CollectChanges(string schemaName, ChangeLogSchema schema, SourceActivity[] sourceActivities,
@@ -27,7 +29,7 @@ internal partial class MigrationStartupService : IStartupService
 		var sourceGroupLists = new Dictionary<int, SourceGroupList>();
 		if (sourceGroupListIds.Any())
 		{
-			this.sourceDatabaseReader.GetGroupLists(sourceGroupListIds, cancellationToken).Each(p => sourceGroupLists[p.Id] = p);
+			this.sourceDatabaseReader.GetGroupLists(sourceGroupListIds, cancellationToken).Each(p => sourceGroupLists[p.GroupListId] = p);
 			var notFoundActivityGroupListIds = sourceGroupListIds.Where(p => !sourceGroupLists.ContainsKey(p)).ToArray();
 			if (notFoundActivityGroupListIds.Any())
 			{
@@ -45,7 +47,7 @@ internal partial class MigrationStartupService : IStartupService
 		var sourceGroups = new Dictionary<int, SourceGroup>();
 		if (sourceGroupIds.Any())
 		{
-			this.sourceDatabaseReader.GetGroups(sourceGroupIds, cancellationToken).Each(p => sourceGroups[p.Id] = p);
+			this.sourceDatabaseReader.GetGroups(sourceGroupIds, cancellationToken).Each(p => sourceGroups[p.GroupId] = p);
 			var notFoundActivityGroupIds = sourceGroupIds.Where(p => !sourceGroups.ContainsKey(p)).ToArray();
 			if (notFoundActivityGroupIds.Any())
 			{
@@ -62,7 +64,7 @@ internal partial class MigrationStartupService : IStartupService
 		var sourceFolders = new Dictionary<int, SourceFolder>();
 		if (sourceFolderIds.Any())
 		{
-			this.sourceDatabaseReader.GetFolders(sourceFolderIds, cancellationToken).Each(p => sourceFolders[p.Id] = p);
+			this.sourceDatabaseReader.GetFolders(sourceFolderIds, cancellationToken).Each(p => sourceFolders[p.FolderId] = p);
 			var notFoundFolderIds = sourceFolderIds.Where(p => !sourceFolders.ContainsKey(p)).ToArray();
 			if (notFoundFolderIds.Any())
 			{
@@ -110,7 +112,7 @@ internal partial class MigrationStartupService : IStartupService
 				continue;
 			}
 
-			sourceActivityIds[sourceActivity.Id] = change.EntityId;
+			sourceActivityIds[sourceActivity.ActivityId] = change.EntityId;
 		}
 
 		return changes.ToArray();
@@ -152,8 +154,8 @@ internal partial class MigrationStartupService : IStartupService
 			var currentActivityGroupListId = groupListValues[sourceGroupListKey];
 			// The group list is removed from the pending set so that later activities sharing it
 			// take the already-mapped branch and do not emit a second change.
-			sourceGroupLists.Remove(sourceGroupList.Id);
-			sourceActivityGroupListIds[sourceGroupList.Id] = currentActivityGroupListId;
+			sourceGroupLists.Remove(sourceGroupList.GroupListId);
+			sourceActivityGroupListIds[sourceGroupList.GroupListId] = currentActivityGroupListId;
 			return true;
 		}
 
@@ -161,8 +163,8 @@ internal partial class MigrationStartupService : IStartupService
 		var groupListChange = CreateChange(randomSequence, EntityTypes.GroupList, ++changeId, entityValues);
 		changes.Add(groupListChange);
 		groupListValues[sourceGroupListKey] = groupListChange.EntityId;
-		sourceGroupLists.Remove(sourceGroupList.Id);
-		sourceActivityGroupListIds[sourceGroupList.Id] = groupListChange.EntityId;
+		sourceGroupLists.Remove(sourceGroupList.GroupListId);
+		sourceActivityGroupListIds[sourceGroupList.GroupListId] = groupListChange.EntityId;
 		return true;
 	}
 
@@ -181,8 +183,8 @@ internal partial class MigrationStartupService : IStartupService
 		changes.Add(change);
 		// The folder is dropped from the pending set and recorded in sourceActivityFolderIds, so
 		// later lookups return true without adding another change.
-		sourceFolders.Remove(sourceFolder.Id);
-		sourceActivityFolderIds[sourceFolder.Id] = change.EntityId;
+		sourceFolders.Remove(sourceFolder.FolderId);
+		sourceActivityFolderIds[sourceFolder.FolderId] = change.EntityId;
 		return true;
 	}
 

@@ -2,6 +2,7 @@ using Oblatix.CyveTor.Common;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.StartupServices;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Extensions;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Serialization;
@@ -16,6 +17,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Timeline = Shared.Storage.Timelines.Timeline;
+
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
 
 internal partial class MigrationStartupService : IStartupService {
     internal sealed partial class ActivityPredicates {
@@ -39,54 +42,20 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal bool IsActivityChange(Change change) {
-            return Option.IsTypeOf(change.EntityType(), EntityTypes.Activity);
-        }
-
-        internal bool HasActivityId(SourceActivity activity) {
-            return activity.ActivityId.HasValue;
-        }
-
-        /// <summary>
-        /// Nullable.Value throws InvalidOperationException when there is no value, so check
-        /// HasActivityId first.
-        /// </summary>
-        internal int GetActivityId(SourceActivity activity) {
-            return activity.ActivityId.Value;
-        }
-
-        internal bool HasParentId(SourceActivity activity) {
-            return activity.ParentId.HasValue;
-        }
-
-        /// <summary>
-        /// Throws when ParentId is null; check HasParentId first.
-        /// </summary>
-        internal int GetParentId(SourceActivity activity) {
-            return activity.ParentId.Value;
+            return change.EntityType == EntityTypes.Activity;
         }
 
         internal IEnumerable<int> GetGroupIds(SourceGroupList groupList) {
             return groupList.GroupIds;
         }
 
-        internal bool HasGroupId(SourceGroup group) {
-            return group.GroupId.HasValue;
-        }
-
-        /// <summary>
-        /// Throws when GroupId is null; check HasGroupId first.
-        /// </summary>
-        internal int GetGroupId(SourceGroup group) {
-            return group.GroupId.Value;
-        }
-
         internal int GetTimelineFlag(SourceTimeline timeline) {
-            return timeline.TimelineType == ResourceLoader.LookupString(18609) ? 0 : 4;
+            return timeline.TypeName == ResourceLoader.LookupString(18609) ? 0 : 4;
         }
 
         internal int GetChangeLogFlag(SourceTimeline timeline) {
             // Timelines on the application schema get 0; any other schema gets 4.
-            return timeline.SchemaName == ChangeLogSchemas.Application.Schema.Name ? 0 : 4;
+            return timeline.GetSchemaName() == ChangeLogSchemas.Application.Info.Name ? 0 : 4;
         }
     }
 
@@ -121,7 +90,7 @@ internal partial class MigrationStartupService : IStartupService {
             ChangeQueue.Enqueue(change);
             // Every change is queued, but only activity changes also get an entity key, tied to
             // the target timeline's id.
-            if (Option.IsTypeOf(change.EntityType(), EntityTypes.Activity)) {
+            if (change.EntityType == EntityTypes.Activity) {
                 EntityKeys.Add(new EntityKeyItem(change, Context.TargetTimeline.Id));
             }
         }
@@ -129,12 +98,12 @@ internal partial class MigrationStartupService : IStartupService {
         internal async Task ProcessChangesAsync() {
             using IDisposable _ = TimeMessage.Create("MergeHistoryOptimized", null);
             var insertFromSourceChangeLogIndex =
-                await Context.Owner.ImportFromFilesOptimized(
+                await Context.Owner.SaveChangesAsync(
                         Context.Transaction,
                         ChangeQueue,
                         ProcessedCount,
-                        SqlLog.TimelineId,
-                        SqlLog.Schemas.ToArray(),
+                        SqlLog.TableName,
+                        SqlLog.ChangeLog.Id,
                         false,
                         Context.Cancellation)
                     .ConfigureAwait(false);

@@ -9,6 +9,8 @@ using Shared.Storage.Timesheets;
 using System.Threading;
 using System.Threading.Tasks;
 
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
+
 internal partial class MigrationStartupService : IStartupService
 {
     /// <summary>
@@ -50,7 +52,7 @@ internal partial class MigrationStartupService : IStartupService
 
             foreach (var group in statisticsGroups)
             {
-                await statisticsDatabase.PostStatisticsGroup(group, cancellationToken).ConfigureAwait(false);
+                await statisticsDatabase.SaveAsync(group, cancellationToken).ConfigureAwait(false);
             }
         }
     }
@@ -94,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
             // never sent to the target.
             if (lastActiveTag != null)
             {
-                await lastActiveTagDatabase.PostLastActiveTagAsync(lastActiveTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTag, cancellationToken).ConfigureAwait(false);
             }
 
             // The four tag kinds are independent: a missing one is skipped without affecting the
@@ -102,7 +104,7 @@ internal partial class MigrationStartupService : IStartupService
             var lastActiveStopwatchTag = sourceDatabaseReader.QueryLastActiveStopwatchTag(cancellationToken);
             if (lastActiveStopwatchTag != null)
             {
-                await lastActiveTagDatabase.PostLastActiveStopwatchTagAsync(lastActiveStopwatchTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastActiveStopwatchTag, cancellationToken).ConfigureAwait(false);
             }
 
             // The timer tag comes from a query named for durations; its result is posted as the
@@ -110,14 +112,28 @@ internal partial class MigrationStartupService : IStartupService
             var lastActiveTimerTag = sourceDatabaseReader.QueryLastActiveTimerDurations(cancellationToken);
             if (lastActiveTimerTag != null)
             {
-                await lastActiveTagDatabase.PostLastActiveTimerTagAsync(lastActiveTimerTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastActiveTimerTag, cancellationToken).ConfigureAwait(false);
             }
 
             var lastActivePomodoroTag = sourceDatabaseReader.QueryLastActivePomodoroTag(cancellationToken);
             if (lastActivePomodoroTag != null)
             {
-                await lastActiveTagDatabase.PostLastActivePomodoroTagAsync(lastActivePomodoroTag, cancellationToken).ConfigureAwait(false);
+                await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastActivePomodoroTag, cancellationToken).ConfigureAwait(false);
             }
         }
+    }
+
+    private Task FinalizeMigration(MigrationInfo migrationInfo, CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        progressReport.ReportCompleted();
+        return Task.CompletedTask;
+    }
+
+    private Task CommitMigration(CancellationToken cancellationToken)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        MigrationResult.Completed = true;
+        return Task.CompletedTask;
     }
 }

@@ -7,6 +7,8 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource;
 using Shared.Storage.QuickBooksSettings;
 
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
+
 internal partial class MigrationStartupService
 {
     /// <summary>
@@ -50,10 +52,10 @@ internal partial class MigrationStartupService
             // Apply steps below fill it in order, so a later step can overwrite a value set by an
             // earlier one.
             DynamicSettings dynamicSettings = new DynamicSettings();
-            ApplyMigrationInfo(migration, ref dynamicSettings, cancellationToken);
-            ApplySourceSettings(ref dynamicSettings, cancellationToken);
-            ApplySourceMappings(ref dynamicSettings, cancellationToken);
-            ApplySourceDefaults(ref dynamicSettings, cancellationToken);
+            SyncServerSettings(migration, ref dynamicSettings, cancellationToken);
+            ApplyLastSourceId(ref dynamicSettings, cancellationToken);
+            ApplyPinnedTags(ref dynamicSettings, cancellationToken);
+            ApplyTagShortcuts(ref dynamicSettings, cancellationToken);
             await settingsDatabase.SaveAsync(dynamicSettings, cancellationToken).ConfigureAwait(false);
         }
     }

@@ -20,11 +20,13 @@ using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timesheets;
 
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
+
 internal partial class MigrationStartupService : IStartupService
 {
     /// <summary>
     /// Target-side stores and the source reader are injected or built once here and used by the
-    /// migration steps; only the source SQLite database is opened by this class itself.
+    /// migration steps; the target database is opened by this class itself.
     /// </summary>
     private readonly TargetCoreDatabase targetCoreDatabase;
 
@@ -69,10 +71,9 @@ internal partial class MigrationStartupService : IStartupService
     public MigrationStartupService(MigrateConfiguration configuration, SqliteSqlDatabaseProvider databaseProvider, TargetCoreDatabase TargetCore, IDeviceInfoReader reader, ITimelineService Time, IChangeLogEntityKeyIndexDatabase entityKeyIndex, GlobalAppSettings GlobalSettings, ProgressReport ProgressRep, StatisticsDatabase Stats, TimesheetDatabase Timesheet, LastActiveTagDatabase LastTag, RecentSearchesDatabase RecentSearch, QuickBooksSettingsDatabase QuickBooks, SettingsDatabase Settings, TagSourceInstanceDatabase TagSource, TagCombinationListDatabase Combination, SourceMigrationContext context)
     {
         targetCoreDatabase = TargetCore;
-        // The connection string comes from the global settings and is a format string; the
-        // configured source directory fills its placeholder, so the source database path follows
-        // the user's chosen directory.
-        sqlDatabase = databaseProvider.GetDatabase(string.Format(GlobalSettings.Snapshot.Get<string>("KeyValueDatabaseConnection"), configuration.SourceDirectory));
+        // The target database that the storage set-up made, named by the "ConnectionString"
+        // setting.
+        sqlDatabase = databaseProvider.GetDatabase(GlobalSettings.Get().Get<string>("ConnectionString"));
         deviceInfoReader = reader;
         timelineService = Time;
         changeLogEntityKeyIndex = entityKeyIndex;
@@ -87,9 +88,9 @@ internal partial class MigrationStartupService : IStartupService
         tagSourceInstanceDatabase = TagSource;
         tagCombinationListDatabase = Combination;
         migrationContext = context;
-        // The reader is chosen from the source device and directory, so both must be set in the
-        // configuration before this service is resolved.
-        sourceDatabaseReader = CyveTor.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader.GetReader(configuration.SourceDevice, configuration.SourceDirectory);
+        // The reader opens the source database of the configuration, so it must be registered
+        // before this service is resolved.
+        sourceDatabaseReader = new SourceDatabaseReader(configuration.SourceDatabasePath, configuration.DatabasePassword);
     }
 
     /// <summary>
@@ -100,7 +101,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (CommandBuilder.Begin(ResourceLoader.LookupString(18709), null))
         {
-            TagShortcut[] array = sourceDatabaseReader.GetTagShortcuts(cancellationToken);
+            TagShortcut[] array = sourceDatabaseReader.ReadTagShortcuts(cancellationToken);
             // An empty shortcut list leaves the key untouched, so any existing value in the target
             // settings is kept rather than overwritten with nothing.
             if (array.Any())
@@ -114,7 +115,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (CommandBuilder.Begin(ResourceLoader.LookupString(18815), null))
         {
-            PinnedTag[] pinnedTags = sourceDatabaseReader.GetPinnedTags(cancellationToken);
+            PinnedTag[] pinnedTags = sourceDatabaseReader.ReadPinnedTags(cancellationToken);
             // Unlike the shortcuts, only null is skipped here, so an empty pinned-tag array is
             // still written and replaces any existing value.
             if (pinnedTags != null)

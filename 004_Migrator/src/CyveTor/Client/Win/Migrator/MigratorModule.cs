@@ -31,7 +31,7 @@ namespace CyveTor.Client.Win.Migrator
 			builder.Register<IGlobalAppSettingsSnapshot>((IComponentContext c) => c.Resolve<GlobalAppSettings>() as IGlobalAppSettingsSnapshot);
 			// Opened once per container, so every database type below shares one
 			// SqlDocumentDatabase and one SqliteSequence-based connection.
-			builder.Register<SqlDocumentDatabase>((IComponentContext c) => c.Resolve<SqliteDocumentDatabaseProvider>().Open(c.Resolve<SqliteSequence>())).SingleInstance();
+			builder.Register<SqlDocumentDatabase>((IComponentContext c) => c.Resolve<SqliteDocumentDatabaseProvider>().Open(c.Resolve<SqliteSequence>())).As<DocumentDatabase>().AsSelf().SingleInstance();
 			builder.RegisterType<TargetCoreDatabase>().SingleInstance();
 			builder.RegisterType<StatisticsDatabase>().SingleInstance();
 			builder.RegisterType<TimesheetDatabase>().SingleInstance();
@@ -42,7 +42,7 @@ namespace CyveTor.Client.Win.Migrator
 			builder.RegisterType<TagSourceInstanceDatabase>().SingleInstance();
 			builder.RegisterType<TagCombinationListDatabase>().SingleInstance();
 			// Registered without SingleInstance, so each resolve gets a new DataProtector.
-			builder.RegisterType<DataProtector>().As<IDataProtector>();
+			builder.RegisterType<DataProtector>().As<IDataProtection>();
 			// One shared ProgressReport lets every migration step report into the same progress
 			// state.
 			builder.RegisterType<ProgressReport>().SingleInstance();

@@ -2,6 +2,7 @@ using Autofac;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.StartupServices;
+using CyveTor.Client.Win.Migrator.Infrastructure;
 using CyveTor.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.Sqlite;
 using System;
@@ -59,10 +60,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             MigratorConsoleWriter.Write(new ConsoleEntry.Info("Creating backup of provided source database"));
             using (new ShutdownPreventer("Database migration"))
             {
-                var backupProgressReport = _progressReport.NonIncremental(new FileInfo(_sourceDatabasePath).Length, 2);
+                var backupProgressReport = _progressReport.GetReporter(new FileInfo(_sourceDatabasePath).Length, 2);
                 if (!Directory.Exists(appSettings.TempDirectory))
                     Directory.CreateDirectory(appSettings.TempDirectory);
-                await FileSystemHelper.CopyAsync(_sourceDatabasePath!, _backupFilePath!, true, backupProgressReport, cancellationToken).ConfigureAwait(false);
+                await FileHelper.CopyAsync(_sourceDatabasePath!, _backupFilePath!, true, backupProgressReport, cancellationToken).ConfigureAwait(false);
             }
             cancellationToken.ThrowIfCancellationRequested();
             if (File.Exists(_finalDatabaseTempFilePath))
@@ -84,7 +85,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            if (MigrationResult.Succeeded)
+            if (MigrationResult.Completed)
             {
                 var appSettings = _appSettings.Get();
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Moving new CyveTor database into place"));

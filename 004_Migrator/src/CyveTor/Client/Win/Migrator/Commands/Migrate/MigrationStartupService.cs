@@ -21,17 +21,18 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
     {
         public async Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
         {
-            var migrationInfo = MigrationInfoLoader.Single();
+            var migrationInfo = new MigrationInfo();
             // Stages run strictly one after another, each awaited before the next starts, so
             // settings are in place before any data stage runs.
             await RunAsync(cancellationToken).ConfigureAwait(false);
+            await MigrateDynamicSettingsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
             await MigrateTagsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
             await LoadTimelinesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
-            await MigrateStatisticsGroupsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
-            await MigrateActiveTagsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+            await MigrateRecentSearchesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+            await MigrateQuickBooksSettingsAsync(cancellationToken).ConfigureAwait(false);
             // Completion is recorded only when every stage has returned; an exception or
             // cancellation in any stage skips it.
-            MigrationState.SetCompleted(true);
+            await Migrate(migrationInfo, cancellationToken).ConfigureAwait(false);
 
             return default(StartupServiceStartResult);
         }
@@ -45,7 +46,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         {
             using (Log.ProfileBlock(ResourceLoader.LookupString(18444), null))
             {
-                var sourceDatabaseSettings = sourceDatabaseReader.ReadSettings(cancellationToken);
+                var sourceDatabaseSettings = sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
                 // A missing settings record ends only this step; the caller still runs the tag,
                 // timeline, statistics-group and active-tag stages afterwards.
                 if (sourceDatabaseSettings == null)
@@ -65,9 +66,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
                 {
                     // The updater is disposed after SaveAsync, so the new user name is saved
                     // before it is released.
-                    using (var settingsUpdater = await globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
+                    using (var settingsUpdater = await globalAppSettings.UpdateAsync(cancellationToken).ConfigureAwait(false))
                     {
-                        settingsUpdater.SetValue(ResourceLoader.LookupString(18502), sourceDatabaseSettings.UserName);
+                        settingsUpdater.Set(ResourceLoader.LookupString(18502), sourceDatabaseSettings.UserName);
                         await settingsUpdater.SaveAsync(cancellationToken).ConfigureAwait(false);
                     }
                 }
@@ -100,7 +101,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             /// </summary>
             internal int GetTimelineOrder(SourceTimeline timeline)
             {
-                return owner.sourceDatabaseReader.GetActivityCount(timeline.Id, cancellationToken);
+                return owner.sourceDatabaseReader.CountActivities(timeline.TimelineId, cancellationToken);
             }
         }
 
@@ -165,7 +166,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
             internal int ViewTimelineSortKey(Tuple<SourceTimeline, Timeline, ViewTimeline> item)
             {
-                return item.Item3.SortOrder;
+                return item.Item3.DisplayOrder;
             }
 
             /// <summary>
@@ -198,45 +199,45 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             /// </summary>
             internal int FolderSortKey(SourceFolder folder)
             {
-                return folder.Id;
+                return folder.FolderId;
             }
 
             internal int GroupSortKey(SourceGroup group)
             {
-                return group.Id;
+                return group.GroupId;
             }
 
             /// <summary>
-            /// This returns true when the group has a parent, so groups passing this filter are the
-            /// child groups.
+            /// This returns true when the group is in a folder, so groups passing this filter are the
+            /// folder's groups.
             /// </summary>
             internal bool IsGroupIdEmpty(SourceGroup group)
             {
-                return group.ParentId.HasValue;
+                return group.FolderId.HasValue;
             }
 
             /// <summary>
-            /// ParentId.Value throws for a group without a parent; use this key only on groups that
-            /// already passed the parent check.
+            /// FolderId.Value throws for a group without a folder; use this key only on groups that
+            /// already passed the folder check.
             /// </summary>
             internal int GroupIdSortKey(SourceGroup group)
             {
-                return group.ParentId.Value;
+                return group.FolderId.Value;
             }
 
             internal int FolderSortKeyAlt(SourceFolder folder)
             {
-                return folder.Id;
+                return folder.FolderId;
             }
 
             internal int FolderSortKeyLast(SourceFolder folder)
             {
-                return folder.Id;
+                return folder.FolderId;
             }
 
             internal int FolderSortKeyFinal(SourceFolder folder)
             {
-                return folder.Id;
+                return folder.FolderId;
             }
         }
     }

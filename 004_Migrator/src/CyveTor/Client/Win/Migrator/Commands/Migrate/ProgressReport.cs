@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 {
-    public class ProgressReport
+    public class ProgressReport : IDisposable
     {
         #region Private Data Members
 
@@ -38,6 +38,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         public void ReportCompleted()
         {
             ReportPercent(100);
+        }
+
+        public void Dispose()
+        {
+            _reportInfo.Clear();
         }
 
         #endregion

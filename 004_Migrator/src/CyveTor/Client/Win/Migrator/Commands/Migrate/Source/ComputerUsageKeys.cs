@@ -16,10 +16,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// Hashes are computed once from the plain keys at type load, so lookups only match hashes
         /// produced by the same Hash.Encode.
         /// </summary>
-        public static readonly string Active = Shared.Storage.Hash.Encode(_activeKey);
-        public static readonly string Away = Shared.Storage.Hash.Encode(_awayKey);
-        public static readonly string SessionLocked = Shared.Storage.Hash.Encode(_sessionLockedKey);
-        public static readonly string PowerOff= Shared.Storage.Hash.Encode(_powerOffKey);
+        public static readonly string Active = global::Shared.Storage.Hash.Encode(_activeKey);
+        public static readonly string Away = global::Shared.Storage.Hash.Encode(_awayKey);
+        public static readonly string SessionLocked = global::Shared.Storage.Hash.Encode(_sessionLockedKey);
+        public static readonly string PowerOff= global::Shared.Storage.Hash.Encode(_powerOffKey);
 
         private static readonly Dictionary<string, string> _keyToDisplayKey = new Dictionary<string, string>
         {
@@ -64,7 +64,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public static string GetKeyHashFromKey(string key)
         {
-            return Shared.Storage.Hash.Encode(key);
+            return global::Shared.Storage.Hash.Encode(key);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
         public static string GetKeyHashFromKey(string key)
         {
-            return Shared.Storage.Hash.Encode(key);
+            return global::Shared.Storage.Hash.Encode(key);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -11,8 +12,10 @@ using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Extensions;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
+namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 {
 	internal partial class MigrationStartupService : IStartupService
 	{
@@ -20,14 +23,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 		{
 			var settings = new MigrationSettings();
 			settings.Owner = this;
-			settings.Timeline = timeline;
-			settings.CancellationToken = cancellationToken;
+			settings.TargetTimeline = timeline;
+			settings.Cancellation = cancellationToken;
 			settings.Transaction = transaction;
 
 			using (CommandBuilder.Begin(ResourceLoader.LookupString(19325), null))
 			{
 				var context = new MigrationContext();
-				context.Settings = settings;
+				context.Context = settings;
 				MigrationLog.Info(ResourceLoader.LookupString(19284), timeline.Key.Value.ToString());
 				// Returns null rather than a tuple when nothing was processed, so callers must
 				// check for null.
@@ -36,22 +39,23 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 				// The step's share scales with processedCount / totalCount; totalCount must not be
 				// zero.
-				context.Progress = progressReport.CreateStep(processedCount, ConstantHelper.GetScale(3) * processedCount / totalCount);
+				context.ProgressCallback = progressReport.GetReporter(processedCount, ConstantHelper.GetScale(3) * processedCount / totalCount);
 
-				context.ChangeLog = await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
+				context.SqlLog = await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
 				var timelineIdMap = new Dictionary<int, int>();
 				var parentIdMap = new Dictionary<int, int>();
 				var activityTypeMap = new Dictionary<int, int>();
 				var nameMap = new Dictionary<int, string>();
-				context.Changes = new List<Change>();
+				context.ChangeQueue = new ConcurrentQueue<Change>();
 				var keyMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 				var tagMap = new Dictionary<string, int>();
-				context.SavedCount = 0;
+				context.ProcessedCount = 0;
 				context.ChangeCount = 0;
 				context.EntityKeys = new List<EntityKeyItem>();
-				Action<Change> changeHandler = context.AddChange;
+				Action<Change> changeHandler = context.QueueChange;
 
-				var timelineChanges = CreateTimelineChanges(source.Key, timeline.Key, timelineIdMap, parentIdMap, nameMap, keyMap, cancellationToken);
+				var schema = source.GetSchema();
+				var timelineChanges = ReadSchemaChanges(source.Key, schema, timelineIdMap, parentIdMap, nameMap, keyMap, cancellationToken);
 
 				var firstChange = timelineChanges.FirstOrDefault();
 				RandomSequence firstSequence = firstChange == null ? null : firstChange.Sequence;
@@ -60,7 +64,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				var maxSequence = timelineChanges.Any() ? timelineChanges.Max(ActivityPredicates.Instance.ChangeSortKey) : 0;
 				EnumerableHelper.Each(timelineChanges, changeHandler);
 
-				var tagChanges = CreateTagChanges(source.Key, source.Id, timelineIdMap, lastSequence, maxSequence, cancellationToken);
+				var tagChanges = ReadDocumentFolderChanges(source.Key, source.TimelineId, timelineIdMap, lastSequence, maxSequence, cancellationToken);
 				if (firstSequence == null)
 				{
 					var firstTagChange = tagChanges.FirstOrDefault();
@@ -78,7 +82,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				Task pendingSave = null;
 				try
 				{
-					foreach (var batch in EnumerableHelper.Batch(sourceDatabaseReader.ReadActivities(source.Id, cancellationToken), ConstantHelper.GetValue(17)))
+					foreach (var batch in EnumerableHelper.Batch(sourceDatabaseReader.GetActivities(source.TimelineId, cancellationToken), ConstantHelper.GetValue(17)))
 					{
 						// The write scope opened before the loop, or at the end of the previous
 						// pass, is closed here so it covers only the time spent waiting on the
@@ -88,7 +92,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 						using (CommandBuilder.Begin(ResourceLoader.LookupString(19279), null))
 						{
-							var activityChanges = CreateActivityChanges(source.Key, timeline.Key, batch, timelineIdMap, parentIdMap, activityTypeMap, nameMap, keyMap, tagMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
+							var activityChanges = CollectChanges(source.Key, schema, batch.ToArray(), timelineIdMap, parentIdMap, activityTypeMap, nameMap, keyMap, tagMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
 							// Keeps the first sequence found among timeline or tag changes; it
 							// falls back to the first activity change only when neither produced
 							// one.
@@ -109,7 +113,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 						// Starts this batch's save without waiting, so reading and building the
 						// next batch overlaps with it; at most one save is in flight because the
 						// previous one is awaited first.
-						pendingSave = Task.Run(new Func<Task>(context.SaveAsync), cancellationToken);
+						pendingSave = Task.Run(new Func<Task>(context.ProcessChangesAsync), cancellationToken);
 						writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
 					}
 				}
@@ -132,25 +136,25 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				{
 					// Final save for changes still held in the context, starting from the count
 					// already saved in the background.
-					var saveResult = await SaveChangesAsync(transaction, context.Changes, context.SavedCount, context.ChangeLog.TableName, context.ChangeLog.ChangeLog.Id, true, cancellationToken).ConfigureAwait(false);
-					context.SavedCount = saveResult.Item1;
+					var saveResult = await SaveChangesAsync(transaction, context.ChangeQueue, context.ProcessedCount, context.SqlLog.TableName, context.SqlLog.ChangeLog.Id, true, cancellationToken).ConfigureAwait(false);
+					context.ProcessedCount = saveResult.Item1;
 				}
 
-				ProgressReporters.Report(context.Progress, processedCount);
+				context.ProgressCallback(processedCount);
 
 				// The change log's sequence range is updated only when some change produced a
 				// first sequence.
 				if (firstSequence != null)
 				{
-					var updatedChangeLog = new SqlChangeLog(context.ChangeLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxChangeId(maxSequence), context.ChangeLog.TableName);
-					context.ChangeLog = await targetCoreDatabase.UpdateChangeLogAsync(transaction, updatedChangeLog, cancellationToken).ConfigureAwait(false);
+					var updatedChangeLog = new SqlChangeLog(context.SqlLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxChangeId(maxSequence), context.SqlLog.TableName);
+					context.SqlLog = await targetCoreDatabase.UpdateChangeLogAsync(transaction, updatedChangeLog, cancellationToken).ConfigureAwait(false);
 				}
 
 				// Runs only when at least one change was saved.
-				if (context.SavedCount > 0)
-					await targetCoreDatabase.ExecuteAsync(transaction, string.Concat(ResourceLoader.LookupString(19374), context.ChangeLog.ChangeLog.Id, ResourceLoader.LookupString(19356)), context.SavedCount, cancellationToken).ConfigureAwait(false);
+				if (context.ProcessedCount > 0)
+					await targetCoreDatabase.ExecuteAsync(transaction, string.Concat(ResourceLoader.LookupString(19374), context.SqlLog.ChangeLog.Id, ResourceLoader.LookupString(19356)), context.ProcessedCount, cancellationToken).ConfigureAwait(false);
 
-				return Tuple.Create(context.ChangeLog.ChangeLog, context.EntityKeys.ToArray());
+				return Tuple.Create(context.SqlLog.ChangeLog, context.EntityKeys.ToArray());
 			}
 		}
 	}

@@ -61,11 +61,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     yield return new SourceTimelineShare
                     {
-                        ItemId = query[0].ToStringOrThrow(),
-                        LocalGuid = query[1].ToGuidOrThrow(),
-                        ParentLocalGuid = query[2].ToStringOrNull(),
-                        CreationUtcTimeTicks = query[3].ToLongOrThrow(),
-                        LastUpdateUtcTimeTicks = query[4].ToLongOrThrow(),
+                        ItemId = query[1].ToStringOrThrow(),
+                        LocalGuid = query[2].ToGuidOrThrow(),
+                        ParentLocalGuid = query[3].ToStringOrNull(),
+                        CreationUtcTimeTicks = query[4].ToLongOrThrow(),
+                        LastUpdateUtcTimeTicks = query[5].ToLongOrThrow(),
                     };
                 }
             }

@@ -77,56 +77,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             return JsonConvert.DeserializeObject<SourceQuickBooksExportSettings>(json, JsonSettingsProvider.Settings);
         }
 
-        public IEnumerable<SourceTagSourceInstanceDocument> GetTagSourceInstanceDocuments(CancellationToken cancellationToken)
-        {
-            const string query =
-                @"SELECT [Id], [SourceId], [InstanceId], [DocumentVersionId], [Timestamp], [GeneratedDocumentId], [IsDeleted]
-  FROM [TagSourceInstanceDocument]
-ORDER BY [Id]";
-
-            using var connection = this.OpenConnection(cancellationToken);
-            // The connection opens only when enumeration starts, because this is an iterator; it
-            // stays open until the caller finishes or disposes the enumerator. A caller that stops
-            // early must dispose it, which foreach does, to close the connection. The token is
-            // checked once before opening and never during the loop.
-            foreach (var dbValue in connection.QueryReader<object[]>(query))
-            {
-                yield return new SourceTagSourceInstanceDocument
-                {
-                    Id = (int)dbValue[0],
-                    SourceId = (int)dbValue[1],
-                    InstanceId = (int)dbValue[2],
-                    DocumentVersionId = (long)dbValue[3],
-                    Timestamp = (DateTime?)dbValue[4],
-                    GeneratedDocumentId = (long?)dbValue[5],
-                    IsDeleted = (bool)dbValue[6],
-                };
-            }
-        }
-
-        public IEnumerable<SourceTagSourceInstanceCacheDocument> GetTagSourceInstanceCacheDocuments(CancellationToken cancellationToken)
-        {
-            const string query =
-                @"SELECT [Id], [SourceId], [InstanceId], [DocumentVersionId], [Timestamp], [GeneratedDocumentId], [IsDeleted]
-  FROM [TagSourceInstanceCacheDocument]
-ORDER BY [Id]";
-
-            using var connection = this.OpenConnection(cancellationToken);
-            foreach (var dbValue in connection.QueryReader<object[]>(query))
-            {
-                yield return new SourceTagSourceInstanceCacheDocument
-                {
-                    Id = (int)dbValue[0],
-                    SourceId = (int)dbValue[1],
-                    InstanceId = (int)dbValue[2],
-                    DocumentVersionId = (long)dbValue[3],
-                    Timestamp = (DateTime?)dbValue[4],
-                    GeneratedDocumentId = (long?)dbValue[5],
-                    IsDeleted = (bool)dbValue[6],
-                };
-            }
-        }
-
         public IEnumerable<SourceServer> GetServers(CancellationToken cancellationToken)
         {
             const string query =

@@ -44,9 +44,9 @@ WHERE
                 // already yielded stay with the caller.
                 cancellationToken.ThrowIfCancellationRequested();
                 yield return new SourceFolder(
-                    (string)record[0],
+                    (int)record[0],
                     FromDbNullableString(record[1]),
-                    (string)record[2],
+                    (int)record[2],
                     FromDbNullableString(record[3]));
             }
         }
@@ -83,12 +83,12 @@ WHERE
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 yield return new SourceGroup(
-                   (string)record[0],
+                   (int)record[0],
                    FromDbNullableString(record[1]),
-                   (string)record[2],
-                   (int)record[3],
-                   (int)record[4],
-                   (DateTime)record[5],
+                   (int)record[2],
+                   (byte[])record[3],
+                   (byte[])record[4],
+                   (int?)record[5],
                    FromDbNullableString(record[6]),
                    FromDbNullableString(record[7]),
                    (bool)record[8],
@@ -126,12 +126,12 @@ WHERE
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 yield return new SourceGroup(
-                   (string)record[0],
+                   (int)record[0],
                    FromDbNullableString(record[1]),
-                   (string)record[2],
-                   (int)record[3],
-                   (int)record[4],
-                   (DateTime)record[5],
+                   (int)record[2],
+                   (byte[])record[3],
+                   (byte[])record[4],
+                   (int?)record[5],
                    FromDbNullableString(record[6]),
                    FromDbNullableString(record[7]),
                    (bool)record[8],

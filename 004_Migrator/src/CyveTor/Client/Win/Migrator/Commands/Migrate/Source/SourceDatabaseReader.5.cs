@@ -56,7 +56,7 @@ WHERE	GroupLists.GroupListId IN ({string.Join(",", ids)})";
                 foreach (var row in connection.Exec(query))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    yield return new SourceGroupList(CId(row[0]), CStr(row[1]), CNull(row[2]), groupMap[CId(row[0])]);
+                    yield return new SourceGroupList(CId(row[0]), (bool)row[1], CNull(row[2]), groupMap[CId(row[0])]);
                 }
 
             }

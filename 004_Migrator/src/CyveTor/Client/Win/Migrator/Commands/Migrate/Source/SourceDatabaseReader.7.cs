@@ -36,12 +36,12 @@ FROM tblStatistics
 
                     yield return new SourceDbStatistics {
                         ClientId = row[0].ToInt32(),
-                        ScreenshotId = row[1].ToNullableInt32(),
-                        TagId = row[2].ToInt32(),
-                        TotalDuration = row[3].ToLong(),
-                        EndTime = row[4].ToNullableInt32(),
-                        IdleState = row[5].ToInt32(),
-                        StartTime = row[6].ToDateTime(),
+                        ScreenshotId = row[3].ToNullableInt32(),
+                        TagId = row[6].ToInt32(),
+                        TotalDuration = row[7].ToLong(),
+                        EndTime = row[1].ToNullableInt32(),
+                        IdleState = row[2].ToInt32(),
+                        StartTime = row[5].ToDateTime(),
                     };
                 }
             }

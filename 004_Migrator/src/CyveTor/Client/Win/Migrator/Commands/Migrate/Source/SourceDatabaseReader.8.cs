@@ -71,10 +71,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     string serializedSourceTagSourceInstanceDocument = Convert.ToString(sourceTagValues[0], null);
                     var sourceTagSourceInstanceDocument = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(serializedSourceTagSourceInstanceDocument, JsonSettings.Default);
-                    // The count is not part of the saved JSON, so it is set on the document after
-                    // deserializing.
-                    long count = Convert.ToInt64(sourceTagValues[1]);
-                    sourceTagSourceInstanceDocument.Count = count;
                     yield return sourceTagSourceInstanceDocument;
                 }
             }

@@ -41,6 +41,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				                                 databasePassword)
 				                                 ? string.Empty
 				                                 : string.Concat(";Password='", databasePassword.Replace("'", "''"), "'"));
+			MigratorCommon.SourceTimelinesConnection = new SourceConnection(connectionString);
 		}
 
 		#endregion
@@ -110,8 +111,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 						cancellationToken.ThrowIfCancellationRequested();
 
 						yield return new SourceFolder(folder["Id"].To<int>(),
-						                              folder["ShortKey"].To<string>(),
-						                              folder["Name"].To<string>());
+						                              folder["Name"].To<string>(),
+						                              0,
+						                              folder["ShortKey"].To<string>());
 					}
 				}
 			}
@@ -134,8 +136,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 						cancellationToken.ThrowIfCancellationRequested();
 
 						yield return new SourceFolder(reader["Id"].To<int>(),
-						                              reader["ShortKey"].To<string>(),
-						                              reader["Name"].To<string>());
+						                              reader["Name"].To<string>(),
+						                              0,
+						                              reader["ShortKey"].To<string>());
 					}
 				}
 			}
@@ -167,8 +170,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 						cancellationToken.ThrowIfCancellationRequested();
 
 						yield return new SourceFolder(reader["Id"].To<int>(),
-						                              reader["ShortKey"].To<string>(),
-						                              reader["Name"].To<string>());
+						                              reader["Name"].To<string>(),
+						                              0,
+						                              reader["ShortKey"].To<string>());
 					}
 				}
 			}
@@ -194,9 +198,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 						yield return new SourceGroup(reader["Id"].To<int>(),
 						                             reader["ShortKey"].To<string>(),
-						                             reader["FolderId"].To<int>(),
-						                             reader["TimelineId"].To<int>(),
-						                             reader["Timestamp"].To<DateTime>());
+						                             0, null, null,
+						                             reader["FolderId"].To<int?>(),
+						                             null,
+						                             reader["ShortKey"].To<string>(),
+						                             false, false);
 					}
 				}
 			}
@@ -218,9 +224,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 
 						yield return new SourceGroup(reader["Id"].To<int>(),
 						                             reader["ShortKey"].To<string>(),
-						                             reader["FolderId"].To<int>(),
-						                             reader["TimelineId"].To<int>(),
-						                             reader["Timestamp"].To<DateTime>());
+						                             0, null, null,
+						                             reader["FolderId"].To<int?>(),
+						                             null,
+						                             reader["ShortKey"].To<string>(),
+						                             false, false);
 					}
 				}
 			}
@@ -240,13 +248,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				{
 					cancellationToken.ThrowIfCancellationRequested();
 
-					foreach (var reader in connection.ExecuteInClauseReader(query, groupListIds))
+					// Each row holds one group of a list, so the rows of one Id make one list.
+					foreach (var rows in connection.ExecuteInClauseReader(query, groupListIds).GroupBy(reader => reader["Id"].To<int>()))
 					{
 						cancellationToken.ThrowIfCancellationRequested();
 
-						yield return new SourceGroupList(reader["Id"].To<int>(),
-						                                 reader["ActivityGroupId"].To<int>(),
-						                                 reader["TimelineId"].To<int>());
+						yield return new SourceGroupList(rows.Key,
+						                                 false,
+						                                 null,
+						                                 rows.Select(reader => reader["ActivityGroupId"].To<int>()).ToArray());
 					}
 				}
 			}
@@ -291,17 +301,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					{
 						cancellationToken.ThrowIfCancellationRequested();
 
-						// ParentActivity, UserEditTime and CreationTime are read as nullable and
-						// may be null. LastActivityTime is read as non-nullable.
-						yield return new SourceActivity(activity["Id"].To<long>(),
+						// The activity runs from Timestamp for Duration; Tags holds its text data.
+						var start = new DateTimeOffset(activity["Timestamp"].To<DateTime>());
+						yield return new SourceActivity(activity["Id"].To<int>(),
 						                                activity["ShortKey"].To<string>(),
-						                                activity["Timestamp"].To<DateTime>(),
-						                                activity["Duration"].To<TimeSpan>(),
-						                                activity["Group"].To<int>(),
-						                                activity["ParentActivity"].To<int?>(),
-						                                activity["UserEditTime"].To<DateTime?>(),
-						                                activity["CreationTime"].To<DateTime?>(),
-						                                activity["LastActivityTime"].To<DateTime>(),
+						                                activity["Group"].To<int?>(),
+						                                null,
+						                                start,
+						                                start + activity["Duration"].To<TimeSpan>(),
 						                                activity["Tags"].To<string>());
 					}
 				}
@@ -452,50 +459,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 							Name = reader["Name"].To<string>(),
 							Groups = reader["Groups"].To<string>()
 						};
-					}
-				}
-			}
-		}
-
-		/// <summary>
-		/// Content is returned as a raw string. Cancellation is checked only before the first row.
-		/// </summary>
-		public IEnumerable<SourceTimeSheet> GetTimesheets(CancellationToken cancellationToken)
-		{
-			using (Profiler.Create("Getting timesheets."))
-			{
-				using (SqlCeConnection connection = this.GetConnection(cancellationToken))
-				{
-					cancellationToken.ThrowIfCancellationRequested();
-
-					var query = "SELECT ShortKey, TimelineId, Content FROM TimeSheets";
-					foreach (var r in connection.ExecuteReader(query))
-					{
-						yield return new SourceTimeSheet(r["ShortKey"].To<string>(),
-						                                 r["TimelineId"].To<int>(),
-						                                 r["Content"].To<string>());
-					}
-				}
-			}
-		}
-
-		/// <summary>
-		/// Cancellation is checked only before the first row.
-		/// </summary>
-		public IEnumerable<SourceTagShortcut> GetTagShortcuts(CancellationToken cancellationToken)
-		{
-			using (Profiler.Create("Getting tag shortcuts"))
-			{
-				using (SqlCeConnection connection = this.GetConnection(cancellationToken))
-				{
-					cancellationToken.ThrowIfCancellationRequested();
-
-					var query = "SELECT Id, Shortcut, Tag FROM Shortcuts";
-					foreach (var r in connection.ExecuteReader(query))
-					{
-						yield return new SourceTagShortcut(r["Id"].To<int>(),
-						                                   r["Shortcut"].To<string>(),
-						                                   r["Tag"].To<string>());
 					}
 				}
 			}

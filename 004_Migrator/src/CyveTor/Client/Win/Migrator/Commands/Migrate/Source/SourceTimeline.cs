@@ -113,6 +113,20 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>
+        /// A row of the Timelines table, whose short key is also its type name.
+        /// </summary>
+        public SourceTimeline(int timelineId, string key, int timelineType, string displayName)
+            : this(timelineId, key, displayName, 0, null, null, null, 0, null)
+        {
+            Key = key;
+            TimelineType = timelineType;
+        }
+
+        public string Key { get; }
+
+        public int TimelineType { get; }
+
+        /// <summary>
         /// Maps a fixed set of codes to negative results: 112 gives -18, 118 gives -23, 119 gives
         /// -19, 120 gives -30, 121 gives -26.
         /// </summary>

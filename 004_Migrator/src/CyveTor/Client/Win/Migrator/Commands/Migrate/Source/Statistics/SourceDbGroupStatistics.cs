@@ -12,6 +12,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         /// </summary>
         private string @operator;
 
+        public int Id { get; set; }
+        public string DailyStats { get; set; }
+        public string YearStats { get; set; }
+        public string MonthStats { get; set; }
+        public string WeekStats { get; set; }
+        public string Key { get; set; }
+        public string TagGroupIds { get; set; }
+
         public int GroupStatisticsId
         {
             get

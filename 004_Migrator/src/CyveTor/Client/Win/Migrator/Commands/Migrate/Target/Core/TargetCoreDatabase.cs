@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins;
+using CyveTor.Client.Win.Migrator.Extensions;
 using Shared.Storage;
 using Shared.Storage.DocumentDb;
 using Shared.Storage.Databases;
@@ -54,14 +56,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         public Task<ViewTimeline> CreateViewTimelineAsync(
             IDatabaseTransaction transaction, SourceTimeline sourceTimeline, string timelineKey, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
-            string parentDisplayName;
-            string absoluteFilePath;
-            string localDataTypeForDisplayOnly;
-            Dictionary<string, object> data;
+            string viewTimelineKey;
+            string sourceAddress;
+            string schemaName;
+            Dictionary<string, object> properties;
             // A false result means the source timeline has nothing to migrate under this key. The
             // caller then gets a completed task holding null instead of a created document, so
             // callers must handle a null view timeline.
-            if (!GetTimelineMigrationInfo(sourceTimeline, timelineKey, migrationInfo, out parentDisplayName, out absoluteFilePath, out localDataTypeForDisplayOnly, out data))
+            if (!TimelinePluginsHelper.MigrateTargetValues(sourceTimeline, timelineKey, migrationInfo, out viewTimelineKey, out sourceAddress, out schemaName, out properties))
             {
                 return Task.FromResult((ViewTimeline)null);
             }
@@ -70,16 +72,14 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
             {
                 ViewTimeline viewTimeline = new ViewTimeline()
                 {
-                    LocalId = sourceTimeline.LocalId,
-                    DisplayName = parentDisplayName,
-                    FileName = absoluteFilePath,
-                    LocalDataTypeForDisplayOnly = localDataTypeForDisplayOnly,
-                    LocalExtensionData = string.IsNullOrEmpty(sourceTimeline.LocalExtensionData) ? null : sourceTimeline.LocalExtensionData,
-                    TimeConstraint = sourceTimeline.TimeConstraint,
-                    Type = (TimelineType)sourceTimeline.TimelineType,
-                    TimezoneId = sourceTimeline.TimezoneId,
-                    TimezoneOffsetMinutes = sourceTimeline.TimezoneOffsetMinutes,
-                    DataForDisplayOnly = data
+                    TimelineKey = viewTimelineKey,
+                    DisplayName = sourceTimeline.DisplayName,
+                    SchemaName = schemaName,
+                    DisplayOrder = sourceTimeline.DisplayOrder,
+                    SourceType = sourceTimeline.GetSourceType(),
+                    SourceAddress = sourceAddress,
+                    UpdateInterval = sourceTimeline.UpdateInterval,
+                    Properties = properties
                 };
                 return documentDb.CreateAsync(transaction, viewTimeline, cancellationToken);
             }

@@ -1,4 +1,5 @@
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Extensions;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTimeline;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.Moves;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.GoogleCalendar;

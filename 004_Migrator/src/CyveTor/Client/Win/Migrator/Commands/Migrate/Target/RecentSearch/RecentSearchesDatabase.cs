@@ -5,13 +5,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.RecentSearch
     /// </summary>
     public class RecentSearchesDatabase
     {
-        private readonly Shared.Storage.DocumentDb.DocumentDatabase _documentDatabase;
-        public RecentSearchesDatabase(Shared.Storage.DocumentDb.DocumentDatabase documentDatabase)
+        private readonly global::Shared.Storage.DocumentDb.DocumentDatabase _documentDatabase;
+        public RecentSearchesDatabase(global::Shared.Storage.DocumentDb.DocumentDatabase documentDatabase)
         {
             _documentDatabase = documentDatabase;
             // The document type is configured before any save so the store knows how to persist
             // it.
-            _documentDatabase.Configure<RecentSearches>(Shared.Storage.DocumentDb.DocumentConfiguration.Create<RecentSearches>());
+            _documentDatabase.Configure<RecentSearches>(global::Shared.Storage.DocumentDb.DocumentConfiguration.Create<RecentSearches>());
         }
 
         /// <summary>

@@ -20,6 +20,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Server
         public string ApproveTagsType { get; set; }
         public System.Collections.Generic.KeyValuePair<string, string>[] DefaultRequestHeaders { get; set; }
         public SettingsServerTimelineDto[] Timelines { get; set; }
+        public string Key { get; set; }
+        public object Value { get; set; }
         public SettingsServerDto()
         {
         }

@@ -1,4 +1,5 @@
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Extensions;
 using System;
 using System.Linq;
 
@@ -25,13 +26,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTime
                 return false;
 
             string deviceName;
-            if (!migrationInfo.RouterTimelineIdsAndDeviceNames.TryGetValue(routerTimelineId, out deviceName))
+            if (!migrationInfo.SourceServerIdToTargetServerIdMap.TryGetValue(routerTimelineId, out deviceName))
                 return false;
 
             var serverTimelineKey = addressParts[1];
             // Set before the duplicate check, so the key is still output when false is returned.
             timelineKey = serverTimelineKey;
-            if (migrationInfo.TargetTimelines.Any(t => t.TimelineKey == serverTimelineKey))
+            if (migrationInfo.SourceTimelineIdToTargetTimelineMap.Values.Any(t => t.TimelineKey == serverTimelineKey))
                 return false;
 
             // For example, "12@abc" with router id 12 mapped to "PC1" becomes "PC1@abc".
