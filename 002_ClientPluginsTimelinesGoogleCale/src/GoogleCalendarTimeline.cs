@@ -14,6 +14,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
       set { this["group-color"] = value; }
     }
 
+    public string InputUsername
+    {
+      get { return this.GetPropertyValueOrDefault<string>("input-username"); }
+      set { this["input-username"] = value; }
+    }
+
     /// <summary>
     /// The key under which the wizard stored this timeline's Google sign-in token.
     /// </summary>
@@ -21,6 +27,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     {
       get { return this.GetPropertyValueOrDefault<string>("input-password"); }
       set { this["input-password"] = value; }
+    }
+
+    public string AccessToken
+    {
+      get { return this.GetPropertyValueOrDefault<string>("access-token"); }
+      set { this["access-token"] = value; }
     }
 
     public string[] CalendarsToShow

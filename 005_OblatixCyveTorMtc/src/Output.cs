@@ -7,12 +7,7 @@ namespace Oblatix.CyveTor.Mtc
 	/// </summary>
 	public static class Output
 	{
-		private static IOutput _output = new ConsoleOutput();
-
-		public static void Initialize(IOutput output)
-		{
-			_output = output;
-		}
+		private static readonly IOutput _output = new ConsoleOutput();
 
 		public static void WriteLine()
 		{

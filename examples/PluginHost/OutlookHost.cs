@@ -9,9 +9,6 @@ using ClientPlugins.Timelines.OutlookCalendar;
 using Oblatix.CyveTor.Client;
 using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Client.Views.DayView;
-using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Common.Core;
-using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 
@@ -27,15 +24,10 @@ internal static class OutlookHost
         var day = args.Length > 0 ? DateTime.ParseExact(args[0], "yyyy-MM-dd", CultureInfo.InvariantCulture) : DateTime.Today;
 
         var host = new PluginHost();
-        var timelines = new TimelineRegistry();
-        var sources = new SourceTypeRegistry();
-        host.RegisterInstance<ITranslator>(new Translator());
-        host.RegisterInstance<ITimelineTypeRegistry>(timelines);
-        host.RegisterInstance<ITimelineFactory>(timelines);
-        host.RegisterInstance<ITimelineEntityFactory>(timelines);
-        host.RegisterInstance<ISourceTypeRegistry>(sources);
         host.RegisterInstance(new PluginContext { PluginVersion = typeof(OutlookCalendarLoaderPlugin).Assembly.GetName().Version });
         host.LoadPlugin<OutlookCalendarLoaderPlugin>();
+        var timelines = host.GetInstance<TimelineRegistry>();
+        var sources = host.GetInstance<SourceTypeRegistry>();
         Console.WriteLine("registered: " + string.Join(", ", sources.SourceTypes.Keys));
 
         var timeline = (OutlookCalendarTimeline)timelines.CreateTimeline(OutlookCalendarLoaderPlugin.TimelineTypeName, "Outlook");

@@ -17,17 +17,7 @@ namespace System.Data.SqlServerCe
         private SqlCeConnection connection;
         private string commandText;
 
-        public SqlCeCommand()
-        {
-        }
-
-        public SqlCeCommand(string commandText, SqlCeConnection connection)
-        {
-            CommandText = commandText;
-            Connection = connection;
-        }
-
-        public static string Translate(string sql)
+        private static string Translate(string sql)
         {
             var text = Dbo.Replace(NoLock.Replace(sql, string.Empty), string.Empty);
             var top = Top.Match(text);

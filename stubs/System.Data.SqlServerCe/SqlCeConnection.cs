@@ -10,14 +10,10 @@ namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeConnection : DbConnection
     {
-        private static readonly string[] CeOnlyKeys = { "max buffer size", "password", "pwd", "encrypt", "mode", "max database size", "temp path" };
+        private static readonly string[] CeOnlyKeys = { "max buffer size", "password" };
 
         private readonly SqliteConnection inner = new SqliteConnection();
         private string connectionString;
-
-        public SqlCeConnection()
-        {
-        }
 
         public SqlCeConnection(string connectionString)
         {

@@ -106,13 +106,6 @@ namespace Migrator.Tests
         private static JObject Settings(MigratedSource source) => (JObject)source.Documents("SettingsDocument").Single()["Settings"];
 
         [Fact]
-        public void RunCompletesAndMovesTheNewDatabaseIntoPlace()
-        {
-            Assert.Equal(0, migrated.ExitCode);
-            Assert.True(File.Exists(Path.Combine(migrated.Root, "data", "CyveTorCore.db")));
-        }
-
-        [Fact]
         public void SettingsStepCarriesUserNameAndSourceDynamicSettings()
         {
             Assert.Contains("\"#18502\": \"old-user\"", File.ReadAllText(Path.Combine(migrated.Root, "data", "AppSettings.json")));

@@ -5,9 +5,6 @@ using ClientPlugins.Timelines.OutlookCalendar;
 using Oblatix.CyveTor.Client;
 using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Client.Views.DayView;
-using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Common.Core;
-using Oblatix.CyveTor.Plugins;
 using Oblatix.CyveTor.Plugins.Activities;
 using Oblatix.CyveTor.Plugins.Groups;
 using Oblatix.CyveTor.Plugins.Timelines;
@@ -18,19 +15,16 @@ using Xunit;
 public class OutlookCalendarTests
 {
     private const string Key = OutlookCalendarLoaderPlugin.TimelineTypeName;
-    private readonly TimelineRegistry timelines = new TimelineRegistry();
-    private readonly SourceTypeRegistry sources = new SourceTypeRegistry();
+    private readonly TimelineRegistry timelines;
+    private readonly SourceTypeRegistry sources;
 
     public OutlookCalendarTests()
     {
         var host = new PluginHost();
-        host.RegisterInstance<ITranslator>(new Translator());
-        host.RegisterInstance<ITimelineTypeRegistry>(timelines);
-        host.RegisterInstance<ITimelineFactory>(timelines);
-        host.RegisterInstance<ITimelineEntityFactory>(timelines);
-        host.RegisterInstance<ISourceTypeRegistry>(sources);
         host.RegisterInstance(new PluginContext());
         host.LoadPlugin<OutlookCalendarLoaderPlugin>();
+        timelines = host.GetInstance<TimelineRegistry>();
+        sources = host.GetInstance<SourceTypeRegistry>();
     }
 
     private OutlookCalendarTimeline NewTimeline() => (OutlookCalendarTimeline)timelines.CreateTimeline(Key, "Outlook");

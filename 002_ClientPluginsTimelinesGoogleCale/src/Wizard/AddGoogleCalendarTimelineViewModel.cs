@@ -232,10 +232,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				if (_googleUserCredential == null)
 					return false;
 				timeline = (GoogleCalendarTimeline)timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, "Google Calendar");
+				timeline.InputUsername = "GoogleCalendar";
 				// The random per-page Username doubles as the stored credential key; saving it as
 				// InputPassword lets a reopened timeline fetch its calendar list with the same
 				// key.
 				timeline.InputPassword = Username;
+				timeline.AccessToken = "";
 			}
 
 			timeline.Name = string.IsNullOrEmpty(Title) ? _("GoogleCalendarImport_AddGoogleCalander") : Title;

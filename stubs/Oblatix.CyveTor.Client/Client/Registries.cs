@@ -182,8 +182,6 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
             return timeline;
         }
 
-        public Timeline CreateConnection(string typeName, string name) => CreateTimeline(typeName, name);
-
         /// <summary>The entity the timeline type registered when it is a T, else a plain T.</summary>
         public T Create<T>(Timeline timeline)
         {
@@ -199,7 +197,6 @@ namespace Oblatix.CyveTor.Common.Core
     public partial interface ITimelineFactory
     {
         Timeline CreateTimeline(string typeName, string name);
-        Timeline CreateConnection(string typeName, string name);
     }
 }
 

@@ -8,7 +8,7 @@ namespace Shared.Storage
     /// An ordered sequence value that starts at a random point, so sequences made on different
     /// devices do not collide; Next gives the following value.
     /// </summary>
-    public sealed class RandomSequence : IComparable<RandomSequence>
+    public sealed class RandomSequence
     {
         private static readonly Random random = new Random();
 
@@ -24,10 +24,6 @@ namespace Shared.Storage
             lock (random)
                 return new RandomSequence((long)random.Next(1, int.MaxValue) << 16);
         }
-
-        public int CompareTo(RandomSequence other) => other == null ? 1 : Value.CompareTo(other.Value);
-
-        public override string ToString() => Value.ToString();
     }
 
     public static class RandomSequenceExtensions

@@ -85,8 +85,6 @@ namespace Oblatix.CyveTor.Shared.AppSettings
 
         public string TempDirectory => Get<string>(GlobalAppSettings.TempDirectoryKey);
 
-        public string LogsDirectory => Get<string>(GlobalAppSettings.LogsDirectoryKey);
-
         public T Get<T>(string key)
         {
             var value = (string)this[key];

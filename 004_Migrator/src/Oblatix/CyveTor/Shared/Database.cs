@@ -73,7 +73,7 @@ namespace Oblatix.CyveTor.Shared.Database
             foreach (var pair in parameters ?? new KeyValuePair<string, object>[0])
             {
                 var parameter = command.CreateParameter();
-                parameter.ParameterName = (sql.Contains(":" + pair.Key) ? ":" : "@") + pair.Key;
+                parameter.ParameterName = "@" + pair.Key;
                 parameter.Value = pair.Value ?? DBNull.Value;
                 command.Parameters.Add(parameter);
             }

@@ -105,9 +105,5 @@ namespace Oblatix.CyveTor.Shared
             forward.Add(key, value);
             backward.Add(value, key);
         }
-
-        public bool TryGetValue(TKey key, out TValue value) => forward.TryGetValue(key, out value);
-
-        public bool TryGetKey(TValue value, out TKey key) => backward.TryGetValue(value, out key);
     }
 }

@@ -26,8 +26,6 @@ namespace Oblatix.CyveTor.Shared.Logging
 
         public static void Debug(string message) => Write("DEBUG", message);
 
-        public static void Error(string message) => Write("ERROR", message);
-
         public static IDisposable ProfileBlock(string name, object properties)
         {
             if (!ProfilingEnabled)
@@ -101,8 +99,4 @@ namespace Oblatix.CyveTor.Common.Logging
         {
         }
     }
-}
-
-namespace Oblatix.CyveTor.Common
-{
 }

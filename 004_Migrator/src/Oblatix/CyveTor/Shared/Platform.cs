@@ -27,7 +27,7 @@ namespace Oblatix.CyveTor.Shared
     }
 
     /// <summary>
-    /// Marks work that must not be cut short; the reason is logged while it lasts.
+    /// Marks work that must not be cut short; the reason and its duration go to the log as a profile block.
     /// </summary>
     public sealed class ShutdownPreventer : IDisposable
     {

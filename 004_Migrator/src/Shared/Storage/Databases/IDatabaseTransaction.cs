@@ -44,7 +44,7 @@ namespace Shared.Storage.Databases
         public string KeyColumn { get; }
         public string DataColumn { get; }
 
-        public DbTable(string name, string keyColumn = "Id", string dataColumn = "Data")
+        public DbTable(string name, string keyColumn, string dataColumn)
         {
             Name = name;
             KeyColumn = keyColumn;

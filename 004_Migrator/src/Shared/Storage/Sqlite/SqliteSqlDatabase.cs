@@ -42,17 +42,17 @@ namespace Shared.Storage.Sqlite
 
     public class SqliteSqlDatabase : ISqlDatabase
     {
-        public string ConnectionString { get; }
+        private readonly string connectionString;
 
         public SqliteSqlDatabase(string connectionString)
         {
-            ConnectionString = connectionString;
+            this.connectionString = connectionString;
         }
 
         public Task<IDatabaseTransaction> BeginTransactionAsync(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var connection = new SqliteConnection(ConnectionString);
+            var connection = new SqliteConnection(connectionString);
             connection.Open();
             return Task.FromResult<IDatabaseTransaction>(new SqliteDatabaseTransaction(connection));
         }

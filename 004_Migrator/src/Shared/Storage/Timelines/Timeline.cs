@@ -16,8 +16,6 @@ namespace Shared.Storage.Timelines
         {
             Value = value;
         }
-
-        public override string ToString() => Value;
     }
 
     /// <summary>

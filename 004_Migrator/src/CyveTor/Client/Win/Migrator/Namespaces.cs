@@ -1,8 +1,4 @@
 // Namespaces that files name in using directives but that hold no type this program needs.
-namespace CyveTor.Client.Win.Migrator.Extensions
-{
-}
-
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Commands
 {
 }

@@ -6,8 +6,6 @@ namespace Shared.Storage.Databases.Sql
 {
     public interface ISqlDatabase
     {
-        string ConnectionString { get; }
-
         Task<IDatabaseTransaction> BeginTransactionAsync(CancellationToken cancellationToken);
     }
 }

@@ -12,8 +12,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins
 
         protected SourceTimelineTextData(string textData)
         {
-            if (!string.IsNullOrWhiteSpace(textData) && textData[0] == '\uFEFF')
-                textData = textData.Remove(0, 1);
             Root = string.IsNullOrWhiteSpace(textData) ? new XElement("TextData") : XDocument.Parse(textData).Root;
         }
 
