@@ -131,7 +131,7 @@ internal partial class MigrationStartupService : IStartupService
 			RandomSequence lastSeenEventId = null;
 			int numberOfItemsProcessedSoFar = 0;
 			foreach (var requiredGroup in requiredGroups.Select(key => groupsById.Values.First(group => group.Key == key)))
-				MigrateComputerUsageFolderTo(databasePath, schema, requiredGroup.GroupId, existingActiveTagIdsInNewDevice, groupIdMapping, tagPathsByTagId, groupsById, foldersByGroupId, migratedChanges, existingTagIdsByTagPath, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+				TryAddGroupChange(databasePath, schema, requiredGroup.GroupId, existingActiveTagIdsInNewDevice, groupIdMapping, tagPathsByTagId, groupsById, foldersByGroupId, migratedChanges, existingTagIdsByTagPath, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
 			return migratedChanges.ToArray();
 		}
 	}

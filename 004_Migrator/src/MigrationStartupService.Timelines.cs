@@ -31,14 +31,15 @@ internal partial class MigrationStartupService
 	private async Task LoadTimelinesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
 		var orderClosure = new TimelineOrderClosure { owner = this, cancellationToken = cancellationToken };
-		var sourceTimelines = OrderTimelines(sourceDatabaseReader.GetTimelines(cancellationToken)).OrderBy(orderClosure.GetTimelineOrder).ToArray();
-		var activityCounts = sourceTimelines.Select(orderClosure.GetTimelineOrder).ToArray();
-		var totalCount = activityCounts.Sum();
+		var sourceTimelines = OrderTimelines(sourceDatabaseReader.GetTimelines(cancellationToken))
+			.Select(timeline => new { Timeline = timeline, ActivityCount = orderClosure.GetTimelineOrder(timeline) })
+			.OrderBy(pair => pair.ActivityCount).ToArray();
+		var totalCount = sourceTimelines.Sum(pair => pair.ActivityCount);
 		var activityIdMap = new Dictionary<int, int>();
 
 		for (var i = 0; i < sourceTimelines.Length; i++)
 		{
-			var source = sourceTimelines[i];
+			var source = sourceTimelines[i].Timeline;
 			using (var transaction = await sqlDatabase.BeginTransactionAsync(cancellationToken).ConfigureAwait(false))
 			{
 				var timeline = await timelineService.CreateTimelineAsync(transaction, source.GetSchemaName(), cancellationToken).ConfigureAwait(false);
@@ -47,7 +48,7 @@ internal partial class MigrationStartupService
 					continue;
 
 				migrationInfo.SourceTimelineIdToTargetTimelineMap[source.TimelineId] = viewTimeline;
-				var result = await MigrateChangeLogAsync(timeline, transaction, activityCounts[i], totalCount, source, activityIdMap, cancellationToken).ConfigureAwait(false);
+				var result = await MigrateChangeLogAsync(timeline, transaction, sourceTimelines[i].ActivityCount, totalCount, source, activityIdMap, cancellationToken).ConfigureAwait(false);
 				if (result != null)
 					await changeLogEntityKeyIndex.AddAsync(transaction, result.Item2, cancellationToken).ConfigureAwait(false);
 				transaction.Commit();
@@ -84,15 +85,6 @@ internal partial class MigrationStartupService
 		entityNames[change.EntityId] = groupKey;
 		sourceActivityGroupIds[sourceGroup.GroupId] = change.EntityId;
 		return true;
-	}
-
-	private void MigrateComputerUsageFolderTo(string schemaName, ChangeLogSchema schema, int sourceGroupId, Dictionary<int, int> sourceActivityFolderIds,
-		Dictionary<int, int> sourceActivityGroupIds, Dictionary<int, string> entityNames, Dictionary<int, SourceGroup> sourceGroups,
-		Dictionary<int, SourceFolder> sourceFolders, List<Change> changes, Dictionary<string, int> groupValues,
-		ref RandomSequence randomSequence, ref int changeId)
-	{
-		TryAddGroupChange(schemaName, schema, sourceGroupId, sourceActivityFolderIds, sourceActivityGroupIds, entityNames, sourceGroups, sourceFolders,
-			changes, groupValues, ref randomSequence, ref changeId);
 	}
 
 	private static Change CreateChange(RandomSequence randomSequence, EntityType entityType, int changeId, EntityValues entityValues)
@@ -133,24 +125,19 @@ internal partial class MigrationStartupService
 
 	/// <summary>
 	/// The activity's values with its group and group list mapped to their target ids, and the
-	/// values of its text data; null when a group or group list it names is not mapped.
+	/// values of its text data; CollectChanges maps its group and group list before it asks.
 	/// </summary>
 	private EntityValues GetActivityEntityValues(string schemaName, SourceActivity sourceActivity, Dictionary<int, string> entityNames,
 		Dictionary<int, int> sourceActivityGroupIds, Dictionary<int, int> sourceActivityGroupListIds, Dictionary<int, int> sourceActivityIds)
 	{
-		int groupId = 0, groupListId = 0;
-		if ((sourceActivity.GroupId != null && !sourceActivityGroupIds.TryGetValue(sourceActivity.GroupId.Value, out groupId)) ||
-			(sourceActivity.GroupListId != null && !sourceActivityGroupListIds.TryGetValue(sourceActivity.GroupListId.Value, out groupListId)))
-			return null;
-
 		var entityValues = new EntityValues();
 		foreach (var value in SourceEntityTextDataHelper.GetMappedValuesFromTextData(sourceActivity.TextData, sourceActivityIds))
 			entityValues[value.Key] = value.Value;
 		entityValues["Name"] = sourceActivity.DisplayName;
 		entityValues["StartTime"] = sourceActivity.StartTime;
 		entityValues["EndTime"] = sourceActivity.EndTime;
-		entityValues["GroupId"] = sourceActivity.GroupId == null ? (int?)null : groupId;
-		entityValues["GroupListId"] = sourceActivity.GroupListId == null ? (int?)null : groupListId;
+		entityValues["GroupId"] = sourceActivity.GroupId == null ? (int?)null : sourceActivityGroupIds[sourceActivity.GroupId.Value];
+		entityValues["GroupListId"] = sourceActivity.GroupListId == null ? (int?)null : sourceActivityGroupListIds[sourceActivity.GroupListId.Value];
 		return entityValues;
 	}
 

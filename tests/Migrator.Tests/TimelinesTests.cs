@@ -12,7 +12,6 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using CyveTor.Client.Win.Migrator.Infrastructure;
-using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Shared.Ioc;
 using Shared.Storage;
@@ -64,16 +63,13 @@ namespace Migrator.Tests
             // The empty timeline goes first (fewest activities) and is committed; the hidden
             // statement after Work's changes fails and rolls Work back.
             Assert.Contains("#19374", error.Message);
-            using (var target = new SqliteConnection("Data Source=" + Path.Combine(tempDir, "CyveTorCore.db.tmp")))
-            {
-                target.Open();
-                var views = Query(target, "SELECT Data FROM Document WHERE Type='ViewTimeline'").Select(JObject.Parse).ToArray();
-                Assert.Equal("Empty", (string)Assert.Single(views)["DisplayName"]);
-                Assert.Equal("Application", (string)views[0]["SchemaName"]);
-                var changeLog = JObject.Parse(Assert.Single(Query(target, "SELECT Data FROM Document WHERE Type='ChangeLogDto'")));
-                Assert.Equal((string)views[0]["TimelineKey"], (string)changeLog["Id"]);
-                Assert.Equal(0, (int)changeLog["MaxChangeId"]);
-            }
+            var target = Path.Combine(tempDir, "CyveTorCore.db.tmp");
+            var views = StepsTests.Documents(target, "ViewTimeline");
+            Assert.Equal("Empty", (string)Assert.Single(views)["DisplayName"]);
+            Assert.Equal("Application", (string)views[0]["SchemaName"]);
+            var changeLog = Assert.Single(StepsTests.Documents(target, "ChangeLogDto"));
+            Assert.Equal((string)views[0]["TimelineKey"], (string)changeLog["Id"]);
+            Assert.Equal(0, (int)changeLog["MaxChangeId"]);
         }
 
         [Fact]
@@ -196,21 +192,6 @@ namespace Migrator.Tests
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 throw;
-            }
-        }
-
-        private static string[] Query(SqliteConnection connection, string sql)
-        {
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = sql;
-                using (var reader = command.ExecuteReader())
-                {
-                    var rows = new List<string>();
-                    while (reader.Read())
-                        rows.Add(reader.GetString(0));
-                    return rows.ToArray();
-                }
             }
         }
     }

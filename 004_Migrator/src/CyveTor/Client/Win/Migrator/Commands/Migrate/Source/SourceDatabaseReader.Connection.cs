@@ -16,6 +16,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
         internal SqlCeConnection Open(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
 
+        private SourceDatabaseReader MigratorCommon => this;
+
+        private SourceDatabaseReader SourceTimelinesConnection => this;
+
         private SqlCeConnection GetConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
 
         private SqlCeConnection OpenSqlConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
@@ -27,8 +31,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         private static int CId(object value) => value.To<int>();
 
         private static long CLong(object value) => value.To<long>();
-
-        private static string CStr(object value) => value.To<string>() ?? string.Empty;
 
         private static string CStrOrNull(object value) => value.To<string>();
 
@@ -93,16 +95,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public static long ReadInt64(object value) => value.To<long>();
     }
 
-    public static class NullableColumnReader
-    {
-        public static string ReadString(object value, string defaultValue) => value.To<string>() ?? defaultValue;
-    }
-
-    public static class DurationReader
-    {
-        public static bool Read(object value) => value.To<bool>();
-    }
-
     /// <summary>
     /// The JSON settings of the stored source documents.
     /// </summary>
@@ -120,32 +112,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public static JsonSerializerSettings Settings => JsonSettings.Default;
 
         public static JsonSerializerSettings GetSettings() => JsonSettings.Default;
-    }
-
-    public static class MigratorCommon
-    {
-        /// <summary>
-        /// The source database of the reader made last.
-        /// </summary>
-        public static SourceConnection SourceTimelinesConnection { get; internal set; }
-    }
-
-    public sealed class SourceConnection
-    {
-        private readonly string connectionString;
-
-        public SourceConnection(string connectionString)
-        {
-            this.connectionString = connectionString;
-        }
-
-        public SqlCeConnection Open(CancellationToken cancellationToken)
-        {
-            cancellationToken.ThrowIfCancellationRequested();
-            var connection = new SqlCeConnection(connectionString);
-            connection.Open();
-            return connection;
-        }
     }
 }
 
@@ -166,6 +132,6 @@ namespace Shared.Data.RelationalDatabase.Data.Executor
         public static IDisposable Begin(string name, object properties) => Oblatix.CyveTor.Shared.Logging.Log.ProfileBlock(name, properties);
 
         public static IEnumerable<object[]> Exec(this SqlCeConnection connection, string sql, params KeyValuePair<string, object>[] parameters) =>
-            connection.ExecuteReader(sql, parameters).Select(record => record.Values);
+            CyveTor.Client.Win.Migrator.Commands.Migrate.Source.SourceSQLHelper.ExecuteQuery(connection, sql, parameters);
     }
 }

@@ -41,7 +41,6 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 				                                 databasePassword)
 				                                 ? string.Empty
 				                                 : string.Concat(";Password='", databasePassword.Replace("'", "''"), "'"));
-			MigratorCommon.SourceTimelinesConnection = new SourceConnection(connectionString);
 		}
 
 		#endregion

@@ -118,13 +118,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         public SourceTimeline(int timelineId, string key, int timelineType, string displayName)
             : this(timelineId, key, displayName, 0, null, null, null, 0, null)
         {
-            Key = key;
-            TimelineType = timelineType;
         }
 
-        public string Key { get; }
-
-        public int TimelineType { get; }
+        public string Key => TypeName;
 
         /// <summary>
         /// Maps a fixed set of codes to negative results: 112 gives -18, 118 gives -23, 119 gives
