@@ -25,7 +25,7 @@ namespace Oblatix.CyveTor.Shared
 				DatabaseDirectory = Get("CYVETOR_DATABASE_DIRECTORY",
 					Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), instanceName, "Database")),
 				TrackerAddress = Get("CYVETOR_TRACKER_ADDRESS", "localhost:47931"),
-				LocalSettings = new LocalSettings { Password = Environment.GetEnvironmentVariable("CYVETOR_DATABASE_PASSWORD") }
+				LocalSettings = new LocalSettings()
 			};
 		}
 

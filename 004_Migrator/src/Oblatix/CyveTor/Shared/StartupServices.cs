@@ -37,8 +37,6 @@ namespace Oblatix.CyveTor.Shared.StartupServices
     {
         private readonly List<Type> services = new List<Type>();
 
-        public bool IsWpfStartupEnabled { get; private set; } = true;
-
         public IReadOnlyList<Type> Services => services;
 
         public IStartupServiceRegistry Add<T>() where T : IStartupService
@@ -47,7 +45,10 @@ namespace Oblatix.CyveTor.Shared.StartupServices
             return this;
         }
 
-        public void DisableWpfStartup() => IsWpfStartupEnabled = false;
+        // The Migrator has no desktop window, so there is no WPF start-up to turn off.
+        public void DisableWpfStartup()
+        {
+        }
     }
 
     /// <summary>

@@ -18,7 +18,6 @@ namespace Shared.Storage.DocumentDb
     {
         public static DocumentConfiguration<T> Create<T>() => new DocumentConfiguration<T>();
 
-        internal abstract Type DocumentType { get; }
         internal bool AutoIncrement { get; set; }
         internal abstract object GetPrimaryKey(object document);
         internal abstract void SetPrimaryKey(object document, object key);
@@ -45,8 +44,6 @@ namespace Shared.Storage.DocumentDb
             PrimaryKeyType = primaryKey?.PropertyType;
             AutoIncrement = primaryKey != null && primaryKey.PropertyType == typeof(int);
         }
-
-        internal override Type DocumentType => typeof(T);
 
         public DocumentConfiguration<T> SetPrimaryKey<TKey>(Expression<Func<T, TKey>> key, bool autoIncrement)
         {
