@@ -6,20 +6,15 @@
 // returns without a browser. The Calendar v3 stand-in reads the account file that
 // CYVETOR_GOOGLE_ACCOUNT names.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using ClientPlugins.Timelines.GoogleCalendar;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using Oblatix.CyveTor.Client;
 using Oblatix.CyveTor.Client.ActivityTimelines;
 using Oblatix.CyveTor.Client.Plugins;
-using Oblatix.CyveTor.Client.Views.DayView;
 using Oblatix.CyveTor.Plugins.Activities;
-using Oblatix.CyveTor.Plugins.Timelines;
 using Oblatix.CyveTor.Shared.Plugins.ServiceProviders.Manager;
 
 internal static class GoogleHost
@@ -27,7 +22,7 @@ internal static class GoogleHost
     public static int Run(string[] args)
     {
         DateTime day = default, last = default;
-        if (args.Length < 3 || args.Length > 5 || !TryDate(args[2], out day) || !TryDate(args.Length >= 4 ? args[3] : args[2], out last))
+        if (args.Length < 3 || args.Length > 5 || !Program.TryDate(args[2], out day) || !Program.TryDate(args.Length >= 4 ? args[3] : args[2], out last))
         {
             Console.WriteLine("usage: PluginHost google DATA-FOLDER KEY DAY [LAST-DAY [CALENDAR-ID,...]]   (days as yyyy-MM-dd; account file in CYVETOR_GOOGLE_ACCOUNT)");
             return 1;
@@ -51,17 +46,10 @@ internal static class GoogleHost
         timeline.InputPassword = key;
         timeline.CalendarsToShow = args.Length == 5 ? args[4].Split(',') : null;
 
-        var loaded = new TaskCompletionSource<KeyValuePair<DayViewLoadResult, Exception>>();
-        sources.DayViewLoaders[GoogleCalendarLoaderPlugin.SourceTypeName].BeginLoad(new Dictionary<Timeline, object> { { timeline, null } }, day, day.AddDays(1),
-            (results, error) => loaded.SetResult(new KeyValuePair<DayViewLoadResult, Exception>(results[timeline], error)));
-        var dayView = loaded.Task.Result;
-        if (dayView.Value != null)
-        {
-            Console.WriteLine("error: " + dayView.Value.Message);
+        if (!Program.TryLoadDay(sources.DayViewLoaders[GoogleCalendarLoaderPlugin.SourceTypeName], timeline, day, out var dayView))
             return 1;
-        }
         Console.WriteLine("day view " + day.ToString("yyyy-MM-dd") + ":");
-        foreach (var calendar in dayView.Key.Activities.GroupBy(a => a.Group))
+        foreach (var calendar in dayView.Activities.GroupBy(a => a.Group))
         {
             Console.WriteLine("  " + calendar.Key.Label + " (" + calendar.Key.Id + ")");
             foreach (var activity in calendar)
@@ -73,9 +61,6 @@ internal static class GoogleHost
             Print(activity);
         return 0;
     }
-
-    private static bool TryDate(string text, out DateTime date) =>
-        DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
 
     private static void Print(Activity activity) =>
         Console.WriteLine("    " + activity.StartTime.ToString("yyyy-MM-dd HH:mm") + "-" + activity.EndTime.ToString(activity.EndTime.Date == activity.StartTime.Date ? "HH:mm" : "yyyy-MM-dd HH:mm")

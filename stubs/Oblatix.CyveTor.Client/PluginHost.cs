@@ -66,7 +66,6 @@ namespace Oblatix.CyveTor.Client
             instances[typeof(IServiceRegistry)] = this;
             instances[typeof(IServiceLocator)] = this;
             instances[typeof(IObjectBuilder)] = this;
-            instances[typeof(PluginHost)] = this;
             var timelines = new TimelineRegistry();
             instances[typeof(TimelineRegistry)] = timelines;
             instances[typeof(ITimelineTypeRegistry)] = timelines;

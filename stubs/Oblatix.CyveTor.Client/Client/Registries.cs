@@ -54,29 +54,15 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
         public SourceType(string name, Func<string> displayName, bool isHidden, bool isEnabled, Func<string> title, Func<string> description, string helpTopic)
             : this(name, displayName, 0)
         {
-            IsHidden = isHidden;
-            IsEnabled = isEnabled;
-            Title = title;
-            DescriptionText = description;
             HelpTopicName = helpTopic;
         }
 
         public SourceType(string name, Func<string> displayName, int order)
         {
             Name = name;
-            DisplayName = displayName;
-            Title = displayName;
-            Order = order;
-            IsEnabled = true;
         }
 
         public string Name { get; }
-        public Func<string> DisplayName { get; }
-        public int Order { get; }
-        public bool IsHidden { get; }
-        public bool IsEnabled { get; }
-        public Func<string> Title { get; }
-        public Func<string> DescriptionText { get; private set; }
         public string HelpTopicName { get; private set; }
         public string IconUri { get; private set; }
 
@@ -92,11 +78,7 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
             return this;
         }
 
-        public SourceType Description(Func<string> description)
-        {
-            DescriptionText = description;
-            return this;
-        }
+        public SourceType Description(Func<string> description) => this;
     }
 
     public partial class EditButtonDescriptor
@@ -104,11 +86,9 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
         public EditButtonDescriptor(SourceType sourceType, string helpTopic)
         {
             SourceType = sourceType;
-            HelpTopic = helpTopic;
         }
 
         public SourceType SourceType { get; }
-        public string HelpTopic { get; }
     }
 
     public partial class WizardTimelineEditor<TState>
@@ -116,11 +96,9 @@ namespace Oblatix.CyveTor.Client.ActivityTimelines
         public WizardTimelineEditor(EditButtonDescriptor descriptor, string editTextKey)
         {
             Descriptor = descriptor;
-            EditTextKey = editTextKey;
         }
 
         public EditButtonDescriptor Descriptor { get; }
-        public string EditTextKey { get; }
         public Func<string> Description { get; private set; }
 
         public WizardTimelineEditor<TState> WithDescription(Func<string> description)

@@ -18,7 +18,6 @@ namespace Oblatix.CyveTor.Plugins.Timelines
 
         public TimelineType(Version pluginVersion, string name, Func<string> displayName, bool allowMultiple)
         {
-            PluginVersion = pluginVersion;
             Name = name;
             this.displayName = displayName;
             AllowsMultiple = allowMultiple;
@@ -29,10 +28,8 @@ namespace Oblatix.CyveTor.Plugins.Timelines
         {
         }
 
-        public Version PluginVersion { get; }
         public string Name { get; }
         public bool AllowsMultiple { get; private set; }
-        public bool UsesLatestVersion { get; private set; }
 
         public string DisplayName() => displayName();
 
@@ -42,11 +39,7 @@ namespace Oblatix.CyveTor.Plugins.Timelines
             return this;
         }
 
-        public TimelineType GetLatestVersion(bool latest)
-        {
-            UsesLatestVersion = latest;
-            return this;
-        }
+        public TimelineType GetLatestVersion(bool latest) => this;
     }
 
     /// <summary>A timeline with its settings in a property bag; the indexer, Properties and
@@ -59,14 +52,12 @@ namespace Oblatix.CyveTor.Plugins.Timelines
         {
             TimelineType = timelineType;
             TypeName = typeName;
-            GenericTypeName = genericTypeName;
             this.getDefaultDisplayName = getDefaultDisplayName;
         }
 
         public Dictionary<string, object> Properties { get; } = new Dictionary<string, object>();
         public TimelineType TimelineType { get; }
         public string TypeName { get; set; }
-        public string GenericTypeName { get; }
         public string Name { get; set; }
         public TimelineOwner Owner { get; set; }
         public TimeSpan UpdateInterval { get; set; }
