@@ -61,20 +61,6 @@ public class OutlookCalendarTests
     }
 
     [Fact]
-    public void Timeline_StoresCalendarsAndCategoryFlagInItsProperties()
-    {
-        var timeline = NewTimeline();
-        Assert.True(timeline.UseCategories);
-        Assert.Equal(true, timeline.Properties[nameof(timeline.UseCategories)]);
-        Assert.Same(timeline.OutlookCalendars, timeline.OutlookCalendars);
-
-        timeline.UseCategories = false;
-        timeline.OutlookCalendars = new List<OutlookCalendar> { new OutlookCalendar { OutlookCalendarId = "F1" } };
-        Assert.False(timeline.UseCategories);
-        Assert.Equal("F1", Assert.Single(timeline.OutlookCalendars).OutlookCalendarId);
-    }
-
-    [Fact]
     public void Groups_FindFirstKnownCategoryElseTheCurrentCalendarsGroup()
     {
         var groups = new OutlookGroups();

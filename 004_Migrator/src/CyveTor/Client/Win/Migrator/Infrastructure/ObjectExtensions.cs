@@ -2,12 +2,12 @@ using System;
 
 namespace CyveTor.Client.Win.Migrator.Infrastructure
 {
-    public static class ObjectExtensions
-    {
-        public static T Update<T>(this T value, Action<T> update)
-        {
-            update(value);
-            return value;
-        }
-    }
+	public static class ObjectExtensions
+	{
+		public static T Update<T>(this T value, Action<T> update)
+		{
+			update(value);
+			return value;
+		}
+	}
 }
