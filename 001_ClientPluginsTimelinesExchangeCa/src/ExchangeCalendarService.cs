@@ -24,7 +24,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             var endpoint = new EndpointAddress(uri);
 
-            var service = new ExchangeServicePortTypeClient(binding, endpoint);
+            using var service = new ExchangeServicePortTypeClient(binding, endpoint);
 
             service.ClientCredentials.UserName.UserName = username;
             service.ClientCredentials.UserName.Password = password;

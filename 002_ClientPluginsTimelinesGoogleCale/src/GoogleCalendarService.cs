@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 		{
 			var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
-		    var clientService = new CalendarService(new BaseClientService.Initializer
+		    using var clientService = new CalendarService(new BaseClientService.Initializer
 		    {
 		        ApplicationName = "CyveTor-XLR7",
 		        HttpClientInitializer = credential
@@ -85,7 +85,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
 			// Create Google Calendar API service.
-			var serviceGoogle = new Google.Apis.Calendar.v3.CalendarService(new BaseClientService.Initializer
+			using var serviceGoogle = new Google.Apis.Calendar.v3.CalendarService(new BaseClientService.Initializer
 			{
 				ApplicationName = "CyveTor-XLR7",
 				HttpClientInitializer = credential
@@ -141,7 +141,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 			var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
-			var service = new CalendarService(new BaseClientService.Initializer
+			using var service = new CalendarService(new BaseClientService.Initializer
 			{
 				ApplicationName = "CyveTor-XLR7",
 				HttpClientInitializer = credential

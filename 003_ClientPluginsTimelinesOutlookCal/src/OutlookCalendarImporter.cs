@@ -106,11 +106,11 @@ public static class OutlookCalendarImporter
                     var occurrenceEnd = (DateTime)InvokeMember(olApptInView, "End", BindingFlags.GetProperty);
                     var isAllDayEvent = (bool)InvokeMember(olApptInView, "AllDayEvent", BindingFlags.GetProperty);
 
-                    // All-day events count only when they begin on or before the day of from;
-                    // timed ones must overlap the range and have positive length, so zero-length
-                    // items are dropped.
+                    // All-day events count when they overlap the range, so one ending exactly at
+                    // from is left out; timed ones must overlap the range and have positive length,
+                    // so zero-length items are dropped.
                     var isInRange = isAllDayEvent
-                        ? occurrenceStart.Date <= from.Date
+                        ? occurrenceStart < to && occurrenceEnd > from
                         : occurrenceStart <= to && occurrenceEnd >= from && occurrenceStart < occurrenceEnd;
 
                     if (isInRange)
@@ -151,11 +151,12 @@ public static class OutlookCalendarImporter
 
                         e.Description = body;
 
-                        // All-day events span the whole requested range and are marked inactive.
+                        // All-day events span their days within the requested range and are
+                        // marked inactive.
                         if (isAllDayEvent)
                         {
-                            e.From = from.Trim();
-                            e.To = to.Trim();
+                            e.From = (from > occurrenceStart ? from : occurrenceStart).Trim();
+                            e.To = (to < occurrenceEnd ? to : occurrenceEnd).Trim();
                             e.IsActive = false;
                         }
                         else
@@ -175,6 +176,7 @@ public static class OutlookCalendarImporter
                     olApptInView = InvokeMember(olApptsCalendarView, "GetNext", BindingFlags.InvokeMethod);
                 }
 
+                Marshal.ReleaseComObject(olApptsCalendarView);
                 Marshal.ReleaseComObject(items);
                 Marshal.ReleaseComObject(folder);
             }

@@ -32,7 +32,7 @@ internal class DataProtector : IDataProtection
         {
             return Unprotect(encrypted!);
         }
-        catch (CryptographicException)
+        catch (Exception e) when (e is CryptographicException || e is FormatException || e is ArgumentNullException)
         {
             return null;
         }

@@ -38,7 +38,7 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal int GetSerializedSize(Triple<int, Change[], byte[]> batch) {
-            return batch.Index;
+            return batch.Content.Length;
         }
 
         internal bool IsActivityChange(Change change) {

@@ -8,21 +8,21 @@ internal static class TripleDesCipher
     internal static string EncryptTripleDes(string data)
     {
         var des = new TripleDESCryptoServiceProvider();
-        var key = "E/Konceno89c djokgre".Select(x => (byte)x).ToArray();
+        var key = "E/Konceno89c djokgre".Select(x => (byte)x).Take(16).ToArray();
         var iv = "INekevbc".Select(x => (byte)x).ToArray();
         var enc = des.CreateEncryptor(key, iv);
         var clearText = Convert.FromBase64String(data);
         var cipherText = enc.TransformFinalBlock(clearText, 0, clearText.Length);
-        return Encoding.UTF8.GetString(cipherText);
+        return Convert.ToBase64String(cipherText);
     }
 
     internal static string DecryptTripleDes(string encrypted)
     {
         var des = new TripleDESCryptoServiceProvider();
-        var key = "E/Konceno89c djokgre".Select(x => (byte)x).ToArray();
+        var key = "E/Konceno89c djokgre".Select(x => (byte)x).Take(16).ToArray();
         var iv = "INekevbc".Select(x => (byte)x).ToArray();
         var enc = des.CreateDecryptor(key, iv);
-        var encryptedBytes = Encoding.UTF8.GetBytes(encrypted);
+        var encryptedBytes = Convert.FromBase64String(encrypted);
         var clearBytes = enc.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
         return Convert.ToBase64String(clearBytes);
     }

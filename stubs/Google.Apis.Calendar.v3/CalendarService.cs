@@ -14,7 +14,7 @@ using Newtonsoft.Json;
 
 namespace Google.Apis.Calendar.v3
 {
-    public class CalendarService
+    public class CalendarService : IDisposable
     {
         public const string AccountFileSetting = "CYVETOR_GOOGLE_ACCOUNT";
 
@@ -33,6 +33,11 @@ namespace Google.Apis.Calendar.v3
         public ColorsResource Colors { get; }
 
         public EventsResource Events { get; }
+
+        /// <summary>Nothing to release: each request reads the account file and closes it.</summary>
+        public void Dispose()
+        {
+        }
 
         public class Scope
         {

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.CommandLineParsing;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Infrastructure;
 using Shared.Storage.DatabaseInitialization;
 using Shared.Storage.DocumentDb;
 using Shared.Storage.Sqlite;
@@ -87,6 +90,23 @@ namespace Migrator.Tests
             MigrationResult.Completed = false;
             File.WriteAllText(Path.Combine(dataDir, "Broken.sdf"), "not a database");
             Assert.ThrowsAny<Exception>(() => Run(out _, "migrate", "--DataDir", dataDir, "--TempDir", tempDir, "--SourceDatabaseFile", "Broken.sdf"));
+        }
+
+        [Fact]
+        public void BackupCopiesASourceThatAnotherReaderHoldsOpen()
+        {
+            var source = SourceDatabase.Create(Path.Combine(dataDir, "CyveTor.sdf"));
+            var reported = 0L;
+            using (new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+                FileHelper.CopyAsync(source, Path.Combine(root, "copy"), true, total => reported = total, CancellationToken.None).Wait();
+            Assert.Equal(new FileInfo(source).Length, reported);
+        }
+
+        [Fact]
+        public void ContainerScansTheProgramOnce()
+        {
+            var locator = new ApplicationConfigurator().WithAssembly(typeof(Program).Assembly).Configure();
+            Assert.Single(locator.Resolve<IEnumerable<SourceMigrationContext>>());
         }
 
         [Fact]

@@ -5,8 +5,13 @@ using System.Linq;
 using System.Threading;
 using CyveTor.Client.Win.Migrator.Commands.Migrate;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
+using Shared.Storage.DatabaseInitialization;
+using Shared.Storage.DocumentDb;
+using Shared.Storage.Sqlite;
+using Shared.Storage.Sqlite.Sequences;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -130,6 +135,33 @@ namespace Migrator.Tests
             Assert.Equal(3, (int)group["StatisticsGroupId"]);
             Assert.Equal("Week", (string)group["Name"]);
             Assert.Equal("Work", (string)group["Statistics"][0]["Name"]);
+        }
+
+        [Fact]
+        public void StatisticsStoreNumbersNewGroupsAndTimesheetTagsAreRead()
+        {
+            Directory.CreateDirectory(root);
+            var database = new SqliteDatabaseProvider().GetDatabase(new SqliteConnectionStringFactory().Create(Path.Combine(root, "t.db"), "", true));
+            new DatabaseInitializationService(database).StartAsync(CancellationToken.None).Wait();
+            var statistics = new StatisticsDatabase(new SqlDocumentDatabase(database, new SqliteSequence()));
+            var first = statistics.SaveAsync(new StatisticsGroupDto("Week", 0, 0, null, null, new StatisticsDto[0]), CancellationToken.None).Result;
+            var second = statistics.SaveAsync(new StatisticsGroupDto("Month", 0, 1, null, null, new StatisticsDto[0]), CancellationToken.None).Result;
+            Assert.Equal(new[] { 1, 2 }, new[] { first.StatisticsGroupId, second.StatisticsGroupId });
+
+            var source = SourceDatabase.Create(Path.Combine(root, "S.sdf"), "INSERT INTO tblTimeSheet VALUES (4)",
+                "INSERT INTO tblTimeSheetTags VALUES (4, 8)", "INSERT INTO tblTag VALUES (8, 'Billable')");
+            var tag = new SourceDatabaseReader(source, null).ReadTimeSheetsTags(CancellationToken.None).Single();
+            Assert.Equal(4, tag.Id);
+            Assert.Equal("Billable", tag.Name);
+        }
+
+        [Fact]
+        public void ProtectionRoundTripsAndTryUnprotectGivesNullForBadInput()
+        {
+            var clear = Convert.ToBase64String(Enumerable.Range(0, 40).Select(i => (byte)(i * 37)).ToArray());
+            Assert.Equal(clear, TripleDesCipher.DecryptTripleDes(TripleDesCipher.EncryptTripleDes(clear)));
+            Assert.Null(new DataProtector().TryUnprotect(null));
+            Assert.Null(new DataProtector().TryUnprotect("not base64!"));
         }
 
         [Fact]

@@ -73,8 +73,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return;
 				_error = value;
 				// Every new error is reported as soon as it is assigned; the equality check above
-				// keeps one exception from being reported twice.
-				ErrorReporter.Report(_error, null);
+				// keeps one exception from being reported twice, and clearing it reports nothing.
+				if (_error != null)
+					ErrorReporter.Report(_error, null);
 				RaisePropertyChanged(() => Error);
 			}
 		}
@@ -129,7 +130,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				Title = string.IsNullOrEmpty(GetState().Timeline.Name)
 					? _("GoogleCalendarImport_AddGoogleCalander")
 					: GetState().Timeline.Name;
-				await LoadCalendarsAsync();
+				try
+				{
+					await LoadCalendarsAsync();
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
 			}
 			// Re-authorizing is only offered for a new timeline; an existing one keeps its stored
 			// key.
@@ -140,6 +148,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		{
 			try
 			{
+				// A new attempt starts without the error of an earlier one.
+				Error = null;
 				IsBusy = true;
 				ConnectionStatusVisible = true;
 				_cts = new CancellationTokenSource();
@@ -243,7 +253,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			timeline.Name = string.IsNullOrEmpty(Title) ? _("GoogleCalendarImport_AddGoogleCalander") : Title;
 			// Every timeline saved here, new or edited, gets a 15-minute sync interval.
 			timeline.UpdateInterval = TimeSpan.FromMinutes(15);
-			var selectedCalendars = CalendarList.Where(item => item.IsChecked).ToArray();
+			var selectedCalendars = CalendarList?.Where(item => item.IsChecked).ToArray() ?? new GoogleCalendarListItem[0];
 			if (!selectedCalendars.Any())
 			{
 				Error = new Exception("Select at least one calendar.");

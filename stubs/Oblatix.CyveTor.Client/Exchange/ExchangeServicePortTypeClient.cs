@@ -20,6 +20,9 @@ namespace Oblatix.CyveTor.Client.Exchange365WebService
     [ServiceContract]
     public partial interface ExchangeServicePortType
     {
+        // Closing the client builds its channel factory, which needs a contract with an operation.
+        [OperationContract]
+        CalendarItemType[] FindItem(CalendarViewType view);
     }
 
     public partial class ExchangeServicePortTypeClient : ClientBase<ExchangeServicePortType>

@@ -84,8 +84,6 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 
             builder.RegisterType<SqliteDatabaseProvider>().AsSelf().As<ISqliteDatabaseProvider>();
 
-            this.registeredAssemblies.Each(builder.AddAssembly);
-
             builder.Register(componentContext => container).As<IContainer>();
 
             // Instances are registered after assembly scanning. In Autofac the later registration

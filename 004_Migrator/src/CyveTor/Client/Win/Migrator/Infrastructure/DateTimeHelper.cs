@@ -111,7 +111,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure {
 		}
 
 		public static DateTimeOffset GetMonthFirstDate(this DateTimeOffset date) {
-			return new DateTime(date.Year, date.Month, 1);
+			return new DateTimeOffset(date.Year, date.Month, 1, 0, 0, 0, date.Offset);
 		}
 
 		public static DateTime GetYearFirstDate(this DateTime date) {

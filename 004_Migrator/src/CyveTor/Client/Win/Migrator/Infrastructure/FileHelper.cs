@@ -14,7 +14,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 			CancellationToken cancellationToken)
 		{
 			cancellationToken.ThrowIfCancellationRequested();
-			using (var source = new FileStream(sourceFileName, FileMode.Open))
+			using (var source = new FileStream(sourceFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
 				cancellationToken.ThrowIfCancellationRequested();
 				using (var destination = new FileStream(destinationFileName, overwrite ? FileMode.Create : FileMode.CreateNew))

@@ -194,7 +194,15 @@ ORDER BY [Id]";
             // already cancelled. Open itself is not cancellable.
             cancellationToken.ThrowIfCancellationRequested();
             var connection = new SqlCeConnection(this.connectionString);
-            connection.Open();
+            try
+            {
+                connection.Open();
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
 
             return connection;
         }

@@ -77,7 +77,7 @@ SELECT
 FROM
     [Groups] g
 WHERE
-    g.Priority_ IN (" + string.Join(",", groupIds) + ") ";
+    g.GroupId IN (" + string.Join(",", groupIds) + ") ";
 
             foreach (var record in connection.EnumerateSql(query))
             {

@@ -49,7 +49,7 @@ SELECT	GroupLists.GroupListId,
 		GroupLists.SequenceCode,
         GroupListTypeCode
 FROM	GroupLists
-WHERE	GroupLists.GroupListId IN ({string.Join(",", ids)})";
+WHERE	GroupLists.GroupListId IN (SELECT Groups.GroupListId FROM Groups WHERE Groups.TimelineId IN ({string.Join(",", ids)}))";
 
                 // Rows are yielded while the connection is open, so a consumer that stops early
                 // must dispose the enumerator to close it.

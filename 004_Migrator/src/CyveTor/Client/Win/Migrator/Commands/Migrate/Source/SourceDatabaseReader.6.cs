@@ -28,7 +28,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 // Ordering by Key gives the same row order on every run.
                 var sql = @"
 select * from GroupStatistics
-order by Key
+order by [Key]
 ";
 
                 foreach (var row in CommandFactory.Query(connection, sql))

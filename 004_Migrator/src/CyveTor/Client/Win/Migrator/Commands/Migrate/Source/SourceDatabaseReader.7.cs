@@ -67,14 +67,8 @@ INNER JOIN tblTag as tag ON tt.TimeSheetTagsTagId=tag.TagId
                     cancellationToken.ThrowIfCancellationRequested();
 
                     yield return new SourceDbStatisticsGroup {
-                        ClientId = row[0].ToInt32(),
-                        ScreenshotId = row[1].ToNullableInt32(),
-                        TagId = row[2].ToInt32(),
-                        GroupId = row[3].ToInt32(),
-                        StartTime = row[4].ToDateTime(),
-                        IdleState = row[5].ToInt32(),
-                        SessionId = row[6].ToInt32(),
-                        EndTime = row[7].ToDateTime(),
+                        Id = row[0].ToLong(),
+                        Name = row[1].ToStringOrNull(),
                     };
                 }
             }

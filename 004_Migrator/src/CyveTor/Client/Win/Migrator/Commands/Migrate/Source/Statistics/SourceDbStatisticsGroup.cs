@@ -1,5 +1,3 @@
-using System;
-
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 {
     /// <summary>
@@ -10,13 +8,5 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         public long Id { get; set; }
         public string Name { get; set; }
         public string Groups { get; set; }
-        public int ClientId { get; set; }
-        public int? ScreenshotId { get; set; }
-        public int TagId { get; set; }
-        public int GroupId { get; set; }
-        public DateTime StartTime { get; set; }
-        public int IdleState { get; set; }
-        public int SessionId { get; set; }
-        public DateTime EndTime { get; set; }
     }
 }

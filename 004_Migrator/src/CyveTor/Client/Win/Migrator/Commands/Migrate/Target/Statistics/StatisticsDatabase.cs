@@ -14,10 +14,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Statistics
         public StatisticsDatabase(DocumentDatabase documentDatabase)
         {
             this.documentDatabase = documentDatabase;
-            // Stored groups use caller-supplied ids rather than auto-increment, and the name is
-            // reduced to a hash to form a unique key, so two groups can never share a name.
+            // Stored groups keep a caller-supplied id; a new group (id zero) is given the next one.
+            // The name is reduced to a hash to form a unique key, so two groups can never share a
+            // name.
             this.documentDatabase.Configure(DocumentConfiguration.Create<StatisticsGroupDto>()
-                .SetPrimaryKey(x => x.StatisticsGroupId, autoIncrement: false)
+                .SetPrimaryKey(x => x.StatisticsGroupId, autoIncrement: true)
                 .SetCompositeUniqueKey(x => x.Name, key => Hash(JsonCompress(key)))
                 .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false)
                 .SetTimestamp(x => x.Timestamp)
