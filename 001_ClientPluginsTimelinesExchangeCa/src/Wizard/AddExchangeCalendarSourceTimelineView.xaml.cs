@@ -1,10 +1,8 @@
-using System.CodeDom.Compiler;
-using System.Windows.Markup;
 using Oblatix.CyveTor.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
-    public partial class AddExchangeCalendarSourceTimelineView : ViewControl, IComponentConnector
+    public partial class AddExchangeCalendarSourceTimelineView : ViewControl
     {
         /// <summary>
         /// Code-behind only loads the XAML; behaviour lives in the view model.
