@@ -21,7 +21,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 timeline.Name = Title;
                 timeline.UpdateInterval = updateInterval;
                 timeline.Username = Username;
-                timeline.EncryptedPassword = _iPasswordEncryptor.Encrypt(Password);
+                timeline.EncryptedPassword = _passwordEncryptor.Encrypt(Password);
 
                 if (State.Timeline == null)
                     State.AddedTimelines.Add(timeline);

@@ -14,7 +14,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
     public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
     {
-        private readonly IPasswordEncryptor _iPasswordEncryptor;
+        private readonly IPasswordEncryptor _passwordEncryptor;
         private readonly ITimelineFactory _timelineFactory;
         private readonly ITimelineEntityFactory _timelineEntityFactory;
 
@@ -97,9 +97,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             }
         }
 
-        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor iPasswordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
+        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor passwordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
         {
-            _iPasswordEncryptor = iPasswordEncryptor;
+            _passwordEncryptor = passwordEncryptor;
             _timelineFactory = timelineFactory;
             _timelineEntityFactory = timelineEntityFactory;
             Title = Loc.Translate("CyveTor.Plugin.ExchangeCalendar.Name");
@@ -123,7 +123,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 Username = ((ExchangeCalendarTimeline)State.Timeline).Username;
                 // The cast assumes the wizard timeline was built by the Exchange calendar factory;
                 // another type throws here.
-                Password = _iPasswordEncryptor.Decrypt(((ExchangeCalendarTimeline)State.Timeline).EncryptedPassword);
+                Password = _passwordEncryptor.Decrypt(((ExchangeCalendarTimeline)State.Timeline).EncryptedPassword);
             }
         }
 
