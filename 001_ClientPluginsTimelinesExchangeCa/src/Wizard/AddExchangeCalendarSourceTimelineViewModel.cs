@@ -118,8 +118,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // An empty display name falls back to the translated plugin name.
                 Title = string.IsNullOrEmpty(State.Timeline.DisplayName) ? Loc.Translate("CyveTor.Plugin.ExchangeCalendar.Name") : State.Timeline.DisplayName;
 
-                var updateInterval = State.Timeline.UpdateInterval;
-                UpdateInterval = updateInterval.TotalMinutes.ToString();
+                UpdateInterval = State.Timeline.UpdateInterval.TotalMinutes.ToString();
                 Username = ((ExchangeCalendarTimeline)State.Timeline).Username;
                 // The cast assumes the wizard timeline was built by the Exchange calendar factory;
                 // another type throws here.
