@@ -29,16 +29,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             service.ClientCredentials.UserName.UserName = username;
             service.ClientCredentials.UserName.Password = password;
 
-            var calendarLayout = new CalendarViewType();
-            calendarLayout.StartDate = from;
-            calendarLayout.EndDate = to;
+            var calendarView = new CalendarViewType();
+            calendarView.StartDate = from;
+            calendarView.EndDate = to;
             // At most 20 entries come back for the range; a busier range is cut short.
-            calendarLayout.MaxEntriesReturned = 20;
+            calendarView.MaxEntriesReturned = 20;
             // Without the Specified flag the serializer leaves MaxEntriesReturned out and the
             // limit is not sent.
-            calendarLayout.MaxEntriesReturnedSpecified = true;
+            calendarView.MaxEntriesReturnedSpecified = true;
 
-            return service.FindItem(calendarLayout);
+            return service.FindItem(calendarView);
         }
     }
 }
