@@ -111,14 +111,14 @@ namespace Plugins.CustomTitle
                     {
                         // If the pattern doesn't match, this rule is skipped and the next one is
                         // tried.
-                        if ( this.TryReplace( application.WindowTitle, rule.ApplicationPattern, rule.TitleSelector, out replaced ) == false )
+                        if ( this.TryReplace( application.WindowTitle, rule.TitlePattern, rule.TitleSelector, out replaced ) == false )
                             continue;
 
                         name = replaced;
                     }
                     else
                     {
-                        var nameMatch = Regex.Match( application.WindowTitle, rule.ApplicationPattern );
+                        var nameMatch = Regex.Match( application.WindowTitle, rule.TitlePattern );
                         if ( nameMatch.Success && ( nameMatch.Groups.Count >= 2 ) )
                         {
                             // The name is the first capture group that isn't empty after trimming.
@@ -276,7 +276,7 @@ namespace Plugins.CustomTitle
                         return new RuleEntry
                         {
                             AppName = parts[ 0 ].Trim(),
-                            ApplicationPattern = parts[ 1 ].Trim(),
+                            TitlePattern = parts[ 1 ].Trim(),
                             TitleSelector = GetTrimmedItem( parts, 2 ),
                             TitleReplaceFrom = GetTrimmedItem( parts, 3 ),
                             TitleReplaceTo = GetTrimmedItem( parts, 4 )
@@ -318,7 +318,7 @@ namespace Plugins.CustomTitle
         {
             public string AppName { get; set; }
 
-            public string ApplicationPattern { get; set; }
+            public string TitlePattern { get; set; }
 
             public string TitleSelector { get; set; }
 
