@@ -7,7 +7,7 @@ using CyveTor.Client.Tracker.Win.Tracker;
 using Path = System.IO.Path;
 namespace Plugins.CustomTitle
 {
-    [Oblatix.CyveTor.Shared.Plugins.Plugin]
+    [Plugin]
     public class PluginRegistrator : IDisposable
     {
         private readonly CustomTitleRetreiver retreiver;
@@ -19,11 +19,11 @@ namespace Plugins.CustomTitle
             retreiver = new CustomTitleRetreiver( pluginContext.PluginDirectory, pluginContext.DataDirectory );
             // Writes the default rules only when the local file doesn't exist yet, so user edits
             // are kept.
-            iniEditExtraFile( retreiver.GetLocalRulesFilePath() );
+            CreateDefaultRulesFile( retreiver.GetLocalRulesFilePath() );
             // Carries over a rules file from the app data directory. This runs after the default
             // rules were written, which is why the copy below can replace a local file that still
             // matches the defaults.
-            iniEditExtraFile( Path.Combine( appSettingsSnapshot.DataDirectory, "CustomTitleRules.txt" ), retreiver.GetLocalRulesFilePath() );
+            CarryOverRulesFile( Path.Combine( appSettingsSnapshot.DataDirectory, "CustomTitleRules.txt" ), retreiver.GetLocalRulesFilePath() );
             serviceRegistry.RegisterInstance<IDocumentRetreiver>( retreiver );
         }
 
@@ -31,33 +31,33 @@ namespace Plugins.CustomTitle
         /// Rules that are the same as the defaults carry no edits, so they are deleted instead of
         /// copied.
         /// </summary>
-        private void iniEditExtraFile( string sourceRulesFilePath, string locaRulesFilePath )
+        private void CarryOverRulesFile( string sourceRulesFilePath, string localRulesFilePath )
         {
             try
             {
                 if ( !File.Exists( sourceRulesFilePath ) )
                     return;
 
-                if ( string.Equals( File.ReadAllText( sourceRulesFilePath ), Resource.StringResource ) )
+                if ( string.Equals( File.ReadAllText( sourceRulesFilePath ), Resource.CustomTitleRules ) )
                 {
                     File.Delete( sourceRulesFilePath );
                     return;
                 }
 
                 // When no local file exists yet, the older file is copied as it is.
-                if ( !File.Exists( locaRulesFilePath ) )
+                if ( !File.Exists( localRulesFilePath ) )
                 {
-                    forceCreateParentDir( locaRulesFilePath );
-                    File.Copy( sourceRulesFilePath, locaRulesFilePath );
+                    forceCreateParentDir( localRulesFilePath );
+                    File.Copy( sourceRulesFilePath, localRulesFilePath );
                     return;
                 }
 
                 // A local file that was never edited (it still equals the defaults) is replaced by
                 // the older file. An edited local file is left alone, and so is the older file.
-                if ( string.Equals( File.ReadAllText( locaRulesFilePath ), Resource.StringResource ) )
+                if ( string.Equals( File.ReadAllText( localRulesFilePath ), Resource.CustomTitleRules ) )
                 {
-                    File.Delete( locaRulesFilePath );
-                    File.Copy( sourceRulesFilePath, locaRulesFilePath );
+                    File.Delete( localRulesFilePath );
+                    File.Copy( sourceRulesFilePath, localRulesFilePath );
                 }
             }
             catch ( Exception exc )
@@ -66,16 +66,16 @@ namespace Plugins.CustomTitle
             }
         }
 
-        private void iniEditExtraFile( string locaRulesFilePath )
+        private void CreateDefaultRulesFile( string localRulesFilePath )
         {
             try
             {
-                if ( File.Exists( locaRulesFilePath ) )
+                if ( File.Exists( localRulesFilePath ) )
                     return;
 
-                forceCreateParentDir( locaRulesFilePath );
-                File.WriteAllText( locaRulesFilePath, Resource.StringResource );
-                Trace.TraceInformation( "Created custom title rules file {0}", locaRulesFilePath );
+                forceCreateParentDir( localRulesFilePath );
+                File.WriteAllText( localRulesFilePath, Resource.CustomTitleRules );
+                Trace.TraceInformation( "Created custom title rules file {0}", localRulesFilePath );
             }
             catch ( Exception exc )
             {

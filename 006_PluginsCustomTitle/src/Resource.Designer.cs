@@ -42,7 +42,7 @@ namespace Plugins.CustomTitle
             }
         }
 
-        internal static string StringResource
+        internal static string CustomTitleRules
         {
             get
             {
