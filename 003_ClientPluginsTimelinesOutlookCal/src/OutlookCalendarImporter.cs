@@ -124,10 +124,10 @@ public static class OutlookCalendarImporter
                         e.SourceId = entryId;
                         e.DisplayName = subject + (string.IsNullOrEmpty(location) ? "" : " - " + location);
 
-                        var category = Convert.ToString(InvokeMember(olApptInView, "Categories", BindingFlags.GetProperty));
+                        var categories = Convert.ToString(InvokeMember(olApptInView, "Categories", BindingFlags.GetProperty));
                         if (useCategories)
                         {
-                            e.Group = groups.GetGroupOrDefault(category);
+                            e.Group = groups.GetGroupOrDefault(categories);
                         }
                         else
                         {
@@ -205,14 +205,14 @@ public static class OutlookCalendarImporter
         {
             outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
 
-            var olApp = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
-            var olFolders = InvokeMember(olApp, "Folders", BindingFlags.GetProperty);
+            var outlookSession = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
+            var olFolders = InvokeMember(outlookSession, "Folders", BindingFlags.GetProperty);
 
             var outlookFolders = new List<OutlookCalendarFolder>();
 
-            JustLoadFolders(outlookFolders, string.Empty, olFolders, 0);
+            LoadCalendarFolders(outlookFolders, string.Empty, olFolders, 0);
 
-            Marshal.ReleaseComObject(olApp);
+            Marshal.ReleaseComObject(outlookSession);
             Marshal.ReleaseComObject(olFolders);
 
             return outlookFolders;
@@ -230,7 +230,7 @@ public static class OutlookCalendarImporter
     /// Appends every appointment folder under olFolders with a path like "Store / Calendar / Sub".
     /// A folder that throws is logged and skipped without stopping its siblings.
     /// </summary>
-    private static void JustLoadFolders(List<OutlookCalendarFolder> outlookFolders, string olFolderPath,
+    private static void LoadCalendarFolders(List<OutlookCalendarFolder> outlookFolders, string olFolderPath,
         object olFolders, int level)
     {
         var olFolder = InvokeMember(olFolders, "GetFirst", BindingFlags.InvokeMethod);
@@ -258,7 +258,7 @@ public static class OutlookCalendarImporter
                 // listed.
                 if (level <= 1)
                 {
-                    JustLoadFolders(outlookFolders, fullPath, olSubFolders, level + 1);
+                    LoadCalendarFolders(outlookFolders, fullPath, olSubFolders, level + 1);
                 }
 
                 Marshal.ReleaseComObject(olSubFolders);
@@ -281,8 +281,8 @@ public static class OutlookCalendarImporter
     /// <summary>
     /// Late-bound call through IDispatch, so no Outlook interop assembly is referenced.
     /// </summary>
-    private static object InvokeMember(object instance, string member, BindingFlags memberInvokeFlags, params object[] variables)
+    private static object InvokeMember(object instance, string member, BindingFlags memberInvokeFlags, params object[] args)
     {
-        return instance.GetType().InvokeMember(member, memberInvokeFlags, null, instance, variables);
+        return instance.GetType().InvokeMember(member, memberInvokeFlags, null, instance, args);
     }
 }
