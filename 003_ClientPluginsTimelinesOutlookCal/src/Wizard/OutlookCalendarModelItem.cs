@@ -6,7 +6,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
     /// One selectable calendar row in the wizard list; it raises change notifications so the
     /// checkbox binding and the view model stay in sync.
     /// </summary>
-    public class OutlookCalendarModelItem : global::System.ComponentModel.INotifyPropertyChanged
+    public class OutlookCalendarModelItem : INotifyPropertyChanged
     {
         private bool _isChecked;
         private OutlookCalendarFolder _outlookCalendarFolder;
@@ -21,8 +21,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 // Setting the same value again raises no event, so rebinding does not cause
                 // redundant UI updates.
-                bool flag = this._isChecked == value;
-                if (!flag)
+                if (this._isChecked != value)
                 {
                     this._isChecked = value;
                     this.OnPropertyChanged("IsChecked");
@@ -40,8 +39,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 // The folder is compared by reference, so assigning an equal but distinct folder
                 // object still notifies.
-                bool flag = this._outlookCalendarFolder == value;
-                if (!flag)
+                if (this._outlookCalendarFolder != value)
                 {
                     this._outlookCalendarFolder = value;
                     this.OnPropertyChanged("OutlookCalendarFolder");
