@@ -103,8 +103,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             }
             set
             {
-                bool flag = object.Equals(this._error, value);
-                if (!flag)
+                if (!object.Equals(this._error, value))
                 {
                     this._error = value;
                     this.OnPropertyChanged("Error");
@@ -120,17 +119,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             get
             {
-                bool flag = this.OutlookCalendars == null;
-                bool result;
-                if (flag)
+                if (this.OutlookCalendars == null)
                 {
-                    result = true;
+                    return true;
                 }
-                else
-                {
-                    result = (this.OutlookCalendars.Count<OutlookCalendarModelItem>() > 1);
-                }
-                return result;
+                return this.OutlookCalendars.Count > 1;
             }
         }
 
@@ -154,15 +147,13 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             this.OutlookCalendars = outlookCalendarModelItems;
             // With exactly one calendar it is preselected, because the picker is hidden then and
             // the user could not tick it.
-            if (this.OutlookCalendars.Count<OutlookCalendarModelItem>() == 1)
+            if (this.OutlookCalendars.Count == 1)
             {
-                OutlookCalendarModelItem outlookCalendarModelItem = this.OutlookCalendars[0];
-                outlookCalendarModelItem.IsChecked = true;
+                this.OutlookCalendars[0].IsChecked = true;
             }
             // When editing, the stored settings override the defaults: saved calendars are
             // rechecked and the name, interval and category flag are restored.
-            bool flag = this.State.Timeline != null;
-            if (flag)
+            if (this.State.Timeline != null)
             {
                 EnumerableHelper.Each<OutlookCalendarModelItem>(this.OutlookCalendars.Where(this.IsInSettingsTimeline), i => i.IsChecked = true);
                 this.Title = string.IsNullOrEmpty(this.State.Timeline.Name)
@@ -248,8 +239,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarImporter.GetEvents(
                     calendars,
                     this.UseCategories,
-                    () => this._timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>((Oblatix.CyveTor.Plugins.Timelines.Timeline)timeline),
-                    () => this._timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>((Oblatix.CyveTor.Plugins.Timelines.Timeline)timeline),
+                    () => this._timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Groups.Group>(timeline),
+                    () => this._timelineEntityFactory.Create<Oblatix.CyveTor.Plugins.Activities.Activity>(timeline),
                     now.DateTime,
                     now.AddDays(1).DateTime);
 
