@@ -267,14 +267,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         /// Keeps the colour already saved for a calendar when editing; calendars that are new to
         /// the timeline get the default colour.
         /// </summary>
-        private int GetCalendarColor(string includedCalendar)
+        private int GetCalendarColor(string calendarId)
         {
             if (this.State.Timeline != null)
             {
                 // SingleOrDefault throws if two saved calendars share an id, and that exception
                 // reaches the catch in MoveNext.
                 OutlookCalendar outlookCalendar = ((OutlookCalendarTimeline)this.State.Timeline).OutlookCalendars.SingleOrDefault(
-                    c => string.Equals(c.OutlookCalendarId, includedCalendar));
+                    c => string.Equals(c.OutlookCalendarId, calendarId));
                 if (outlookCalendar != null)
                 {
                     return outlookCalendar.Color;
