@@ -160,7 +160,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     ? Properties.Resources.ResourceManager.GetString("Outlook Calendar")
                     : this.State.Timeline.Name;
                 // TotalMinutes is a double, so a stored interval such as 90 seconds shows as "1.5"
-                // and then fails the integer parse in CheckAsync, which resets it to "5".
+                // and then fails the integer parse in CheckAndMoveNext, which resets it to "5".
                 this.UpdateInterval = this.State.Timeline.UpdateInterval.TotalMinutes.ToString();
                 this.UseCategories = ((OutlookCalendarTimeline)this.State.Timeline).UseCategories;
             }
@@ -174,12 +174,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
             // The check runs through Task.Run but is marshalled back onto the UI thread, because
             // it reads and writes bound properties.
-            return Task.Run(() => this.CanMoveToNextPageAsync());
+            return Task.Run(() => this.CanMoveToNextPageInUiThread());
         }
 
-        private bool CanMoveToNextPageAsync()
+        private bool CanMoveToNextPageInUiThread()
         {
-            return Application.Current.Dispatcher.Invoke<bool>(new Func<bool>(this.CheckAsync));
+            return Application.Current.Dispatcher.Invoke<bool>(this.CheckAndMoveNext);
         }
 
         public override WizardModel<TimelineEditorWizardState> GetNextPage()
@@ -224,7 +224,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 }
 
                 timeline.Name = (string.IsNullOrEmpty(this.Title) ? Properties.Resources.ResourceManager.GetString("Outlook Calendar") : this.Title);
-                // The interval was already validated by CheckAsync, so int.Parse here only sees an
+                // The interval was already validated by CheckAndMoveNext, so int.Parse here only sees an
                 // integer string; "15" gives 15 minutes. Zero or negative values are not rejected.
                 timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrEmpty(this.UpdateInterval) ? 5 : int.Parse(this.UpdateInterval));
                 timeline.OutlookCalendars = calendars;
@@ -298,7 +298,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             return outlookCalendar;
         }
 
-        private bool CheckAsync()
+        private bool CheckAndMoveNext()
         {
             int interval;
             // A blank or non-integer interval is quietly reset to the 5 minute default instead of
