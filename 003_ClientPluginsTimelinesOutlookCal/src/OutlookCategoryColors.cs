@@ -15,11 +15,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         };
 
         // Categories without a colour, or with one unknown here, get the default calendar colour.
-        private const int NoColor = 0x5B9BD5;
+        private const int DefaultColor = 0x5B9BD5;
 
         public static int GetColor(int olCategoryColor)
         {
-            var rgb = olCategoryColor >= 1 && olCategoryColor <= Rgb.Length ? Rgb[olCategoryColor - 1] : NoColor;
+            var rgb = olCategoryColor >= 1 && olCategoryColor <= Rgb.Length ? Rgb[olCategoryColor - 1] : DefaultColor;
             return ColorFactory.FromRgb(rgb >> 16, (rgb >> 8) & 0xFF, rgb & 0xFF);
         }
     }
