@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using Oblatix.CyveTor.Client.Views;
@@ -155,7 +154,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             // rechecked and the name, interval and category flag are restored.
             if (this.State.Timeline != null)
             {
-                EnumerableHelper.Each<OutlookCalendarModelItem>(this.OutlookCalendars.Where(this.IsInSettingsTimeline), i => i.IsChecked = true);
+                EnumerableHelper.Each(this.OutlookCalendars.Where(this.IsInSettingsTimeline), i => i.IsChecked = true);
                 this.Title = string.IsNullOrEmpty(this.State.Timeline.Name)
                     ? Properties.Resources.ResourceManager.GetString("Outlook Calendar")
                     : this.State.Timeline.Name;
@@ -204,7 +203,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 List<OutlookCalendar> calendars = (
                     from c in this.OutlookCalendars
                     where c.IsChecked
-                    select this.ConvertToOutlookCalendar(c)).ToList<OutlookCalendar>();
+                    select this.ConvertToOutlookCalendar(c)).ToList();
                 if (calendars.Count == 0)
                 {
                     return false;
