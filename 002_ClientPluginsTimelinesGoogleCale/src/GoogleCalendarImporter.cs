@@ -29,43 +29,43 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return Task.Run(() => _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds)).GetAwaiter().GetResult()
                 .SelectMany(calendarGroup =>
                 {
-                    var group1 = createGroup();
+                    var group = createGroup();
 
-                    group1.Id = calendarGroup.Id;
+                    group.Id = calendarGroup.Id;
                     // The group key mirrors the calendar id, so the same calendar maps to the same
                     // key on every import.
-                    group1.Key = group1.Id;
-                    group1.Label = calendarGroup.Title;
-                    group1.Color = calendarGroup.Color;
+                    group.Key = group.Id;
+                    group.Label = calendarGroup.Title;
+                    group.Color = calendarGroup.Color;
 
                     return calendarGroup.CalendarEvents
                         .Where(t => !t.IsAllDay || (t.StartTime <= from && t.EndTime >= to))
                         .Select(t =>
                         {
-                            var activity1 = createActivity();
+                            var activity = createActivity();
 
-                            activity1.Key = t.Id;
-                            activity1.Label = t.Summary;
+                            activity.Key = t.Id;
+                            activity.Label = t.Summary;
                             // Location is appended directly after the description with no
                             // separator; a null description with a location yields just the
                             // location.
-                            activity1.Tags = t.Description + (string.IsNullOrEmpty(t.Location) ? "" : "" + t.Location + "");
-                            activity1.Group = group1;
+                            activity.Tags = t.Description + (string.IsNullOrEmpty(t.Location) ? "" : t.Location);
+                            activity.Group = group;
                             if (t.IsAllDay)
                             {
-                                activity1.StartTime = from;
-                                activity1.EndTime = to;
-                                activity1.IsGroup = false;
+                                activity.StartTime = from;
+                                activity.EndTime = to;
+                                activity.IsGroup = false;
                             }
                             else
                             {
                                 // Timed events are clipped to the period: an event 08:00–10:00
                                 // requested for 09:00–17:00 becomes 09:00–10:00.
-                                activity1.StartTime = from > t.StartTime ? from : t.StartTime;
-                                activity1.EndTime = to < t.EndTime ? to : t.EndTime;
+                                activity.StartTime = from > t.StartTime ? from : t.StartTime;
+                                activity.EndTime = to < t.EndTime ? to : t.EndTime;
                             }
 
-                            return activity1;
+                            return activity;
                         });
                 }).ToArray();
         }
