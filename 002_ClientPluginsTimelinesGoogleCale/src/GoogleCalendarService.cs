@@ -85,25 +85,25 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			var credential = await GetCredentialsAsync(timelineKey, CancellationToken.None);
 
 			// Create Google Calendar API service.
-			using var serviceGoogle = new Google.Apis.Calendar.v3.CalendarService(new BaseClientService.Initializer
+			using var service = new CalendarService(new BaseClientService.Initializer
 			{
 				ApplicationName = "CyveTor-XLR7",
 				HttpClientInitializer = credential
 			});
 
             // Calendar list events.
-			var calendarList = await serviceGoogle.CalendarList.List().ExecuteAsync();
+			var calendarList = await service.CalendarList.List().ExecuteAsync();
 			// A null calendarIds means every calendar in the user's list; an empty array matches
 			// none and returns an empty result.
-			var request = calendarList.Items.Where(m => calendarIds == null || calendarIds.Contains(m.Id));
+			var selectedCalendars = calendarList.Items.Where(m => calendarIds == null || calendarIds.Contains(m.Id));
 
             List<CalendarGroup> groupResult = new List<CalendarGroup>();
 
-			foreach (var item in request)
+			foreach (var item in selectedCalendars)
 			{
                 // Calendars are queried one after another, so total time grows with the number of
                 // selected calendars.
-                var events = await GetCalendarEvents(serviceGoogle, item.Id, from, to);
+                var events = await GetCalendarEvents(service, item.Id, from, to);
                 CalendarGroup groupItem = new CalendarGroup()
 			    {
                     Id = item.Id,
@@ -129,9 +129,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			// the range can be placed on the timeline.
 			eventsRequest.SingleEvents = true;
 
-			var events = await eventsRequest.ExecuteAsync();
-
-			return events;
+			return await eventsRequest.ExecuteAsync();
 		}
 
 		public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
@@ -149,9 +147,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			
 			var calendarList = await service.CalendarList.List().ExecuteAsync();
 
-			GoogleCalendarListItem[] googleCalendarList = calendarList.Items.Select(m => GoogleCalendarListItemFromCalendarListEntry(m)).ToArray();
-
-			return googleCalendarList;
+			return calendarList.Items.Select(GoogleCalendarListItemFromCalendarListEntry).ToArray();
 		}
 
 		private GoogleCalendarListItem GoogleCalendarListItemFromCalendarListEntry(CalendarListEntry calendarListEntry)
