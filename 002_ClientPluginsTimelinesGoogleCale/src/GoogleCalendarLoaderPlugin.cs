@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var timelineType = new TimelineType(
                 pluginContext.TypeContainer,
                 TimelineTypeName,
-                () => translator.Translate("CyveTor.Plugin.GoogleCalendar.Name"))
+                () => translator.Translate(NameResourceKey))
                 .AllowMultiple(true);
 
             timelineTypeRegistry.RegisterTimelineType(timelineType);
@@ -61,7 +61,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             // The entity key is the same string as the timeline type name, so entities resolve to
             // the matching timeline type.
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("CyveTor/GoogleCalendar", () => new SingleGroupActivity(null));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity(null));
 
             sourceTypeRegistry.RegisterSourceType(
                 TimelineTypeName,
@@ -76,11 +76,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             sourceTypeRegistry.RegisterSourceTypeInfo(
                 new SourceType(
                     TimelineTypeName,
-                    () => translator.Translate("CyveTor.Plugin.GoogleCalendar.Name"),
+                    () => translator.Translate(NameResourceKey),
                     3)
                 .HelpTopic(WebTopics.HelpAddGoogleTimeline)
                 .Icon("pack://application:,,,/ClientPlugins.Timelines.GoogleCalendar;component/GoogleCalendar16.png")
-                .Description(() => translator.Translate("CyveTor.Plugin.GoogleCalendar.Name")));
+                .Description(() => translator.Translate(NameResourceKey)));
 
             // The activity fetcher is built once here and reused for every fetch of this source
             // type.
