@@ -152,13 +152,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 		private GoogleCalendarListItem GoogleCalendarListItemFromCalendarListEntry(CalendarListEntry calendarListEntry)
 		{
-		    var colorObj = _calendarColors[calendarListEntry.ColorId];
+		    var colorDefinition = _calendarColors[calendarListEntry.ColorId];
 
 			return new GoogleCalendarListItem
 			{
 				IsChecked = true,
 				Id = calendarListEntry.Id,
-				BackgroundColor = new System.Windows.Media.SolidColorBrush(GoogleColorToColor(colorObj.ToRgbColor())),
+				BackgroundColor = new System.Windows.Media.SolidColorBrush(GoogleColorToColor(colorDefinition.ToRgbColor())),
                 Summary = calendarListEntry.Summary
 			};
 		}
