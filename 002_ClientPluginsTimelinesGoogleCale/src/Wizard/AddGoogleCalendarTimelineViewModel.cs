@@ -222,8 +222,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		private async Task<bool> TryAuthorizeAsync(CancellationToken cancellationToken)
 		{
-			var credential = await googleCalendarService.GetCredentialsAsync(Username, cancellationToken);
-			_googleUserCredential = credential;
+			_googleUserCredential = await googleCalendarService.GetCredentialsAsync(Username, cancellationToken);
 			return _googleUserCredential != null;
 		}
 
