@@ -42,41 +42,41 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 				context.ProgressCallback = progressReport.GetReporter(processedCount, ConstantHelper.GetScale(3) * processedCount / totalCount);
 
 				context.SqlLog = await targetCoreDatabase.GetChangeLogAsync(transaction, timeline.Id, cancellationToken).ConfigureAwait(false);
-				var timelineIdMap = new Dictionary<int, int>();
-				var parentIdMap = new Dictionary<int, int>();
-				var activityTypeMap = new Dictionary<int, int>();
+				var folderIdMap = new Dictionary<int, int>();
+				var groupIdMap = new Dictionary<int, int>();
+				var groupListIdMap = new Dictionary<int, int>();
 				var nameMap = new Dictionary<int, string>();
 				context.ChangeQueue = new ConcurrentQueue<Change>();
-				var keyMap = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-				var tagMap = new Dictionary<string, int>();
+				var groupIdsByKey = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+				var groupListIdsByKey = new Dictionary<string, int>();
 				context.ProcessedCount = 0;
 				context.ChangeCount = 0;
 				context.EntityKeys = new List<EntityKeyItem>();
 				Action<Change> changeHandler = context.QueueChange;
 
 				var schema = source.GetSchema();
-				var timelineChanges = ReadSchemaChanges(source.Key, schema, timelineIdMap, parentIdMap, nameMap, keyMap, cancellationToken);
+				var schemaChanges = ReadSchemaChanges(source.Key, schema, folderIdMap, groupIdMap, nameMap, groupIdsByKey, cancellationToken);
 
-				var firstChange = timelineChanges.FirstOrDefault();
+				var firstChange = schemaChanges.FirstOrDefault();
 				RandomSequence firstSequence = firstChange == null ? null : firstChange.Sequence;
-				var lastChange = timelineChanges.LastOrDefault();
+				var lastChange = schemaChanges.LastOrDefault();
 				RandomSequence lastSequence = lastChange == null ? null : lastChange.Sequence;
-				var maxSequence = timelineChanges.Any() ? timelineChanges.Max(ActivityPredicates.Instance.ChangeSortKey) : 0;
-				EnumerableHelper.Each(timelineChanges, changeHandler);
+				var maxChangeId = schemaChanges.Any() ? schemaChanges.Max(ActivityPredicates.Instance.ChangeSortKey) : 0;
+				EnumerableHelper.Each(schemaChanges, changeHandler);
 
-				var tagChanges = ReadDocumentFolderChanges(source.Key, source.TimelineId, timelineIdMap, lastSequence, maxSequence, cancellationToken);
+				var folderChanges = ReadDocumentFolderChanges(source.Key, source.TimelineId, folderIdMap, lastSequence, maxChangeId, cancellationToken);
 				if (firstSequence == null)
 				{
-					var firstTagChange = tagChanges.FirstOrDefault();
-					firstSequence = firstTagChange == null ? null : firstTagChange.Sequence;
+					var firstFolderChange = folderChanges.FirstOrDefault();
+					firstSequence = firstFolderChange == null ? null : firstFolderChange.Sequence;
 				}
-				var lastTagChange = tagChanges.LastOrDefault();
-				// Keeps the timeline's last sequence when there are no tag changes.
-				lastSequence = (lastTagChange == null ? null : lastTagChange.Sequence) ?? lastSequence;
-				// The maximum is replaced by the tag maximum only when tags exist, so it is never
+				var lastFolderChange = folderChanges.LastOrDefault();
+				// Keeps the timeline's last sequence when there are no folder changes.
+				lastSequence = (lastFolderChange == null ? null : lastFolderChange.Sequence) ?? lastSequence;
+				// The maximum is replaced by the folder maximum only when folders exist, so it is never
 				// reset to zero.
-				maxSequence = tagChanges.Any() ? tagChanges.Max(ActivityPredicates.Instance.ChangeSortKeyAlt) : maxSequence;
-				EnumerableHelper.Each(tagChanges, changeHandler);
+				maxChangeId = folderChanges.Any() ? folderChanges.Max(ActivityPredicates.Instance.ChangeSortKeyAlt) : maxChangeId;
+				EnumerableHelper.Each(folderChanges, changeHandler);
 
 				var writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
 				Task pendingSave = null;
@@ -92,13 +92,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
 						using (CommandBuilder.Begin(ResourceLoader.LookupString(19279), null))
 						{
-							var activityChanges = CollectChanges(source.Key, schema, batch.ToArray(), timelineIdMap, parentIdMap, activityTypeMap, nameMap, keyMap, tagMap, activityIdMap, lastSequence, maxSequence, cancellationToken);
-							// Keeps the first sequence found among timeline or tag changes; it
+							var activityChanges = CollectChanges(source.Key, schema, batch.ToArray(), folderIdMap, groupIdMap, groupListIdMap, nameMap, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxChangeId, cancellationToken);
+							// Keeps the first sequence found among schema or folder changes; it
 							// falls back to the first activity change only when neither produced
 							// one.
 							firstSequence = firstSequence ?? activityChanges.First().Sequence;
 							lastSequence = activityChanges.Last().Sequence;
-							maxSequence = activityChanges.Max(ActivityPredicates.Instance.ChangeSortKeyLast);
+							maxChangeId = activityChanges.Max(ActivityPredicates.Instance.ChangeSortKeyLast);
 							EnumerableHelper.Each(activityChanges, changeHandler);
 						}
 
@@ -146,7 +146,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 				// first sequence.
 				if (firstSequence != null)
 				{
-					var updatedChangeLog = new SqlChangeLog(context.SqlLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxChangeId(maxSequence), context.SqlLog.TableName);
+					var updatedChangeLog = new SqlChangeLog(context.SqlLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxChangeId(maxChangeId), context.SqlLog.TableName);
 					context.SqlLog = await targetCoreDatabase.UpdateChangeLogAsync(transaction, updatedChangeLog, cancellationToken).ConfigureAwait(false);
 				}
 

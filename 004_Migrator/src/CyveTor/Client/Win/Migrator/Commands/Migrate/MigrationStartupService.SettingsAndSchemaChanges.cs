@@ -16,10 +16,10 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate;
 
 internal partial class MigrationStartupService : IStartupService
 {
-	void ApplyLastSourceId(ref DynamicSettings settings, CancellationToken cancellationToken)
+	void ApplyAutoRevertLastStopwatchTagSetting(ref DynamicSettings settings, CancellationToken cancellationToken)
 	{
 		const int DefaultValue = 0;
-		using (this.Log(nameof(ApplyLastSourceId)))
+		using (this.Log(nameof(ApplyAutoRevertLastStopwatchTagSetting)))
 		{
 			var dbValue = this.sourceDatabaseReader.GetSerializedSettingsValue<int?>("core.autoRevertLastStopwatchTagSetting", cancellationToken);
 			var hasValueInDatabase = dbValue != null;
@@ -39,16 +39,16 @@ internal partial class MigrationStartupService : IStartupService
 	{
 		using (this.Log(nameof(SyncServerSettings)))
 		{
-			var serializedSettings = ServerSettingsMigrator.MigrateSettings(this.sourceDatabaseReader, this.migrationContext, migration, cancellationToken);
-			var autoSelectFirstAvailableActiveTagSetting = serializedSettings.Item1;
-			var clientSettings = serializedSettings.Item2;
+			var serverSettings = ServerSettingsMigrator.MigrateSettings(this.sourceDatabaseReader, this.migrationContext, migration, cancellationToken);
+			var primaryServerId = serverSettings.Item1;
+			var clientSettings = serverSettings.Item2;
 			var clientSettingsHasValue = clientSettings.Any();
 			// With no client settings, validation and both writes are skipped and settings stay as
 			// they were.
 			if (!clientSettingsHasValue)
 				return;
 
-			migration.SetPrimaryServer(autoSelectFirstAvailableActiveTagSetting);
+			migration.SetPrimaryServer(primaryServerId);
 			// A non-empty list must contain the device-name entry; First throws otherwise.
 			var deviceNameClientSetting = clientSettings.First(cs => cs.Key == ClientSettingsConfig.DeviceNameClientSettingName);
 			settings = settings.Set(ClientSettingsConfig.DeviceNameClientSettingName, deviceNameClientSetting);
@@ -57,20 +57,20 @@ internal partial class MigrationStartupService : IStartupService
 			settings = settings.Set(ClientSettingsConfig.ClientSettingName, excludedClientSettings);
 		}
 	}
-	Change[] ReadSchemaChanges(string databasePath, ChangeLogSchema schema, Dictionary<int, int> existingActiveTagIdsInNewDevice, Dictionary<int, int> groupIdMapping, Dictionary<int, string> tagPathsByTagId, Dictionary<string, int> existingTagIdsByTagPath, CancellationToken cancellationToken)
+	Change[] ReadSchemaChanges(string schemaName, ChangeLogSchema schema, Dictionary<int, int> sourceActivityFolderIds, Dictionary<int, int> sourceActivityGroupIds, Dictionary<int, string> entityNames, Dictionary<string, int> groupValues, CancellationToken cancellationToken)
 	{
 		using (this.Log(nameof(ReadSchemaChanges)))
 		{
 			// Document folders are checked first; a path with both folder types yields only
 			// document changes.
-			if (databasePath.ContainsFoldersOfType(ChangeLogSchemas.Document))
-				return HandleDocumentFolderPeeks();
-			if (databasePath.ContainsFoldersOfType(ChangeLogSchemas.ComputerUsage))
-				return HandleComputerUsageFolderPeeks();
+			if (schemaName.ContainsFoldersOfType(ChangeLogSchemas.Document))
+				return ReadDocumentChanges();
+			if (schemaName.ContainsFoldersOfType(ChangeLogSchemas.ComputerUsage))
+				return ReadComputerUsageChanges();
 			return new Change[] { };
 		}
 
-		Change[] HandleDocumentFolderPeeks()
+		Change[] ReadDocumentChanges()
 		{
 			var requiredFolderKeys = new[]
 				{
@@ -88,15 +88,15 @@ internal partial class MigrationStartupService : IStartupService
 			if (folderKeysNotFoundInSourceDatabase.Any())
 				throw new CyveTor.Shared.Exceptions.AppException("Migration can't proceed since these document folder groups can't be found in source database: [" + string.Join(", ", folderKeysNotFoundInSourceDatabase) + "].");
 			var migratedChanges = new List<Change>();
-			RandomSequence lastSeenEventId = null;
-			int numberOfItemsProcessedSoFar = 0;
+			RandomSequence randomSequence = null;
+			int changeId = 0;
 			// Folders are visited in the order of requiredFolderKeys, not dictionary order. The
-			// last event id and the item count carry on from one folder to the next.
+			// random sequence and the change id carry on from one folder to the next.
 			foreach (var folder in requiredFolderKeys.Select(key => foldersById.Values.First(sourceFolder => sourceFolder.Key == key)))
-				TryAddFolderChange(databasePath, folder.FolderId, existingActiveTagIdsInNewDevice, foldersById, migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+				TryAddFolderChange(schemaName, folder.FolderId, sourceActivityFolderIds, foldersById, migratedChanges, ref randomSequence, ref changeId);
 			return migratedChanges.ToArray();
 		}
-		Change[] HandleComputerUsageFolderPeeks()
+		Change[] ReadComputerUsageChanges()
 		{
 			var requiredGroups = new[]
 					{
@@ -114,46 +114,46 @@ internal partial class MigrationStartupService : IStartupService
 					.ToArray();
 			if (groupKeysNotFoundInSourceDatabase.Any())
 				throw new CyveTor.Shared.Exceptions.AppException("Migration failed. Could there be missing statuses? [" + string.Join(", ", groupKeysNotFoundInSourceDatabase) + "].");
-			// Only folder groups that already have an entry in existingActiveTagIdsInNewDevice are
+			// Only folder groups that already have an entry in sourceActivityFolderIds are
 			// looked up.
-			var folderGroupIds = groupsById.Values
+			var folderIds = groupsById.Values
 				.Where(group => group.FolderId != null)
 				.Select(group => group.FolderId.Value)
 				.Distinct()
-				.Where(groupId => existingActiveTagIdsInNewDevice.ContainsKey(groupId))
+				.Where(folderId => sourceActivityFolderIds.ContainsKey(folderId))
 				.ToArray();
-			var foldersByGroupId = new Dictionary<int, SourceFolder>();
+			var foldersById = new Dictionary<int, SourceFolder>();
 			// Without matching groups the reader is not called. ToDictionary throws if two folders
-			// share a group id.
-			if (folderGroupIds.Any())
-				foldersByGroupId.AddRange(this.sourceDatabaseReader.GetFolders(folderGroupIds, cancellationToken).ToDictionary(_ => _.FolderId));
+			// share a folder id.
+			if (folderIds.Any())
+				foldersById.AddRange(this.sourceDatabaseReader.GetFolders(folderIds, cancellationToken).ToDictionary(_ => _.FolderId));
 			var migratedChanges = new List<Change>();
-			RandomSequence lastSeenEventId = null;
-			int numberOfItemsProcessedSoFar = 0;
+			RandomSequence randomSequence = null;
+			int changeId = 0;
 			foreach (var requiredGroup in requiredGroups.Select(key => groupsById.Values.First(group => group.Key == key)))
-				TryAddGroupChange(databasePath, schema, requiredGroup.GroupId, existingActiveTagIdsInNewDevice, groupIdMapping, tagPathsByTagId, groupsById, foldersByGroupId, migratedChanges, existingTagIdsByTagPath, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+				TryAddGroupChange(schemaName, schema, requiredGroup.GroupId, sourceActivityFolderIds, sourceActivityGroupIds, entityNames, groupsById, foldersById, migratedChanges, groupValues, ref randomSequence, ref changeId);
 			return migratedChanges.ToArray();
 		}
 	}
-	Change[] ReadDocumentFolderChanges(string databasePath, int activeFolderIdInNewDevice, Dictionary<int, int> existingTagIdsInNewDevice, RandomSequence lastSeenEventId, int numberOfItemsProcessedSoFar, CancellationToken cancellationToken)
+	Change[] ReadDocumentFolderChanges(string schemaName, int timelineId, Dictionary<int, int> sourceActivityFolderIds, RandomSequence randomSequence, int changeId, CancellationToken cancellationToken)
 	{
 		using (this.Log(nameof(ReadDocumentFolderChanges)))
 		{
-			var sourceFolders = this.sourceDatabaseReader.GetFolders(activeFolderIdInNewDevice, cancellationToken).ToArray();
-			var folderGroupIds = sourceFolders
+			var sourceFolders = this.sourceDatabaseReader.GetFolders(timelineId, cancellationToken).ToArray();
+			var folderIds = sourceFolders
 				.Select(_ => _.FolderId)
 				.Distinct()
-				.Where(groupId => existingTagIdsInNewDevice.ContainsKey(groupId))
+				.Where(folderId => sourceActivityFolderIds.ContainsKey(folderId))
 				.ToArray();
 			// Returns an empty result when no folder group maps to the new device.
-			if (!folderGroupIds.Any())
+			if (!folderIds.Any())
 				return new Change[] { };
 
 			var migratedChanges = new List<Change>();
 			// Every folder is tried, but the lookup passed along holds only folders in mapped
 			// groups.
-			foreach (var groupFolder in sourceFolders)
-				TryAddFolderChange(databasePath, groupFolder.FolderId, existingTagIdsInNewDevice, sourceFolders.Where(folder => folderGroupIds.Contains(folder.FolderId)).ToDictionary(_ => _.FolderId), migratedChanges, ref lastSeenEventId, ref numberOfItemsProcessedSoFar);
+			foreach (var sourceFolder in sourceFolders)
+				TryAddFolderChange(schemaName, sourceFolder.FolderId, sourceActivityFolderIds, sourceFolders.Where(folder => folderIds.Contains(folder.FolderId)).ToDictionary(_ => _.FolderId), migratedChanges, ref randomSequence, ref changeId);
 			return migratedChanges.ToArray();
 		}
 	}

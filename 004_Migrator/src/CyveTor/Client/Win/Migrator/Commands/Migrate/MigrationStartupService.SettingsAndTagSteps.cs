@@ -53,7 +53,7 @@ internal partial class MigrationStartupService
             // earlier one.
             DynamicSettings dynamicSettings = new DynamicSettings();
             SyncServerSettings(migration, ref dynamicSettings, cancellationToken);
-            ApplyLastSourceId(ref dynamicSettings, cancellationToken);
+            ApplyAutoRevertLastStopwatchTagSetting(ref dynamicSettings, cancellationToken);
             ApplyPinnedTags(ref dynamicSettings, cancellationToken);
             ApplyTagShortcuts(ref dynamicSettings, cancellationToken);
             await settingsDatabase.SaveAsync(dynamicSettings, cancellationToken).ConfigureAwait(false);
