@@ -19,49 +19,49 @@ namespace CyveTor.Client.Win.Migrator.CommandLineParsing
             {
                 return null;
             }
-            string text = buffer.Items[0];
+            string commandName = buffer.Items[0];
             ParseState state = new ParseState();
             state.Index = 1;
             state.Arguments = buffer;
-            Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, string> parameterValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             while (state.Index < state.Arguments.Items.Length)
             {
                 CommandLineParameter commandLineParameter = commandLineParameters.FirstOrDefault(state.MatchesName);
                 if (commandLineParameter != null)
                 {
-                    string text2 = null;
+                    string value = null;
                     if (commandLineParameter.HasValue)
                     {
                         // The value is the next argument, so the index is moved past it whatever
                         // its text is, even if it starts with "--".
                         state.Index++;
-                        // A value option given last has no value; text2 stays null and the option
+                        // A value option given last has no value; value stays null and the option
                         // is left out.
                         if (state.Arguments.Items.Length > state.Index)
                         {
-                            text2 = state.Arguments.Items[state.Index];
+                            value = state.Arguments.Items[state.Index];
                         }
                     }
                     else
                     {
                         // A flag is stored with an empty value, so callers check for the key, not
                         // the value.
-                        text2 = string.Empty;
+                        value = string.Empty;
                     }
-                    if (text2 != null)
+                    if (value != null)
                     {
                         // The first occurrence wins; later repeats are dropped instead of making
                         // Add throw.
-                        if (!dictionary.ContainsKey(commandLineParameter.Name))
+                        if (!parameterValues.ContainsKey(commandLineParameter.Name))
                         {
-                            dictionary.Add(commandLineParameter.Name, text2);
+                            parameterValues.Add(commandLineParameter.Name, value);
                         }
                     }
                 }
                 // Moves past the current argument, or past the value consumed above.
                 state.Index++;
             }
-            return new CommandLineParserResult(text, dictionary);
+            return new CommandLineParserResult(commandName, parameterValues);
         }
 
         internal sealed class ArgumentBuffer
