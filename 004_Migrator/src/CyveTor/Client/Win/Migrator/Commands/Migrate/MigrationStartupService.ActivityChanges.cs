@@ -200,8 +200,8 @@ internal partial class MigrationStartupService : IStartupService
 		return null;
 	}
 
-	private static string FormatValue(object typeValues)
+	private static string FormatValue(object value)
 	{
-		return JsonConvert.SerializeObject(typeValues);
+		return JsonConvert.SerializeObject(value);
 	}
 }

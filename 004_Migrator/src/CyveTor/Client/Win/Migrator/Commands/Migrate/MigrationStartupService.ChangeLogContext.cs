@@ -97,7 +97,7 @@ internal partial class MigrationStartupService : IStartupService {
 
         internal async Task ProcessChangesAsync() {
             using IDisposable _ = TimeMessage.Create("MergeHistoryOptimized", null);
-            var insertFromSourceChangeLogIndex =
+            var saveResult =
                 await Context.Owner.SaveChangesAsync(
                         Context.Transaction,
                         ChangeQueue,
@@ -111,10 +111,10 @@ internal partial class MigrationStartupService : IStartupService {
             // The callback gets the running total from before this batch, because the batch's
             // count is added only after the call.
             ProgressCallback(ChangeCount);
-            ChangeCount += insertFromSourceChangeLogIndex.Item2;
+            ChangeCount += saveResult.Item2;
             // Item1 becomes the start index for the next import call, so each call continues where
             // the previous one stopped.
-            ProcessedCount = insertFromSourceChangeLogIndex.Item1;
+            ProcessedCount = saveResult.Item1;
         }
     }
 }

@@ -68,25 +68,25 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private const double MaxProgressPercent = 95;
 
-    public MigrationStartupService(MigrateConfiguration configuration, SqliteSqlDatabaseProvider databaseProvider, TargetCoreDatabase TargetCore, IDeviceInfoReader reader, ITimelineService Time, IChangeLogEntityKeyIndexDatabase entityKeyIndex, GlobalAppSettings GlobalSettings, ProgressReport ProgressRep, StatisticsDatabase Stats, TimesheetDatabase Timesheet, LastActiveTagDatabase LastTag, RecentSearchesDatabase RecentSearch, QuickBooksSettingsDatabase QuickBooks, SettingsDatabase Settings, TagSourceInstanceDatabase TagSource, TagCombinationListDatabase Combination, SourceMigrationContext context)
+    public MigrationStartupService(MigrateConfiguration configuration, SqliteSqlDatabaseProvider databaseProvider, TargetCoreDatabase targetCore, IDeviceInfoReader deviceInfo, ITimelineService timelines, IChangeLogEntityKeyIndexDatabase entityKeyIndex, GlobalAppSettings globalSettings, ProgressReport progress, StatisticsDatabase statistics, TimesheetDatabase timesheets, LastActiveTagDatabase lastActiveTags, RecentSearchesDatabase recentSearches, QuickBooksSettingsDatabase quickBooksSettings, SettingsDatabase settings, TagSourceInstanceDatabase tagSources, TagCombinationListDatabase tagCombinations, SourceMigrationContext context)
     {
-        targetCoreDatabase = TargetCore;
+        targetCoreDatabase = targetCore;
         // The target database that the storage set-up made, named by the "ConnectionString"
         // setting.
-        sqlDatabase = databaseProvider.GetDatabase(GlobalSettings.Get().Get<string>("ConnectionString"));
-        deviceInfoReader = reader;
-        timelineService = Time;
+        sqlDatabase = databaseProvider.GetDatabase(globalSettings.Get().Get<string>("ConnectionString"));
+        deviceInfoReader = deviceInfo;
+        timelineService = timelines;
         changeLogEntityKeyIndex = entityKeyIndex;
-        globalAppSettings = GlobalSettings;
-        progressReport = ProgressRep;
-        statisticsDatabase = Stats;
-        timesheetDatabase = Timesheet;
-        lastActiveTagDatabase = LastTag;
-        settingsDatabase = Settings;
-        recentSearchesDatabase = RecentSearch;
-        quickBooksSettingsDatabase = QuickBooks;
-        tagSourceInstanceDatabase = TagSource;
-        tagCombinationListDatabase = Combination;
+        globalAppSettings = globalSettings;
+        progressReport = progress;
+        statisticsDatabase = statistics;
+        timesheetDatabase = timesheets;
+        lastActiveTagDatabase = lastActiveTags;
+        settingsDatabase = settings;
+        recentSearchesDatabase = recentSearches;
+        quickBooksSettingsDatabase = quickBooksSettings;
+        tagSourceInstanceDatabase = tagSources;
+        tagCombinationListDatabase = tagCombinations;
         migrationContext = context;
         // The reader opens the source database of the configuration, so it must be registered
         // before this service is resolved.
@@ -101,12 +101,12 @@ internal partial class MigrationStartupService : IStartupService
     {
         using (CommandBuilder.Begin(ResourceLoader.LookupString(18709), null))
         {
-            TagShortcut[] array = sourceDatabaseReader.ReadTagShortcuts(cancellationToken);
+            TagShortcut[] tagShortcuts = sourceDatabaseReader.ReadTagShortcuts(cancellationToken);
             // An empty shortcut list leaves the key untouched, so any existing value in the target
             // settings is kept rather than overwritten with nothing.
-            if (array.Any())
+            if (tagShortcuts.Any())
             {
-                settings = settings.Set(ResourceLoader.LookupString(18690), array);
+                settings = settings.Set(ResourceLoader.LookupString(18690), tagShortcuts);
             }
         }
     }
