@@ -21,20 +21,20 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             // Each call opens its own connection, so separate enumerations do not share state.
             using (var timelinesConnection = MigratorCommon.SourceTimelinesConnection.Open(cancellationToken))
             {
-                foreach (var query in timelinesConnection.Query(@"
+                foreach (var row in timelinesConnection.Query(@"
                     SELECT [Document], [ItemId]
                     FROM [dbo].[ItemDocument] 
                     WHERE [State] = 0 AND [ScopeId] = 4 -- TimelineHistory
                 "))
                 {
                     var sourceServerDocument = JsonConvert.DeserializeObject<SourceServerDocument>(
-                        query[0].ToStringOrThrow(),
+                        row[0].ToStringOrThrow(),
                         JsonSettings.Common
                     );
 
                     // The column value replaces any ItemId the JSON may carry, so the table is the
                     // source of truth for the identifier.
-                    sourceServerDocument.ItemId = query[1].ToStringOrThrow();
+                    sourceServerDocument.ItemId = row[1].ToStringOrThrow();
 
                     // Rows are yielded one at a time. A caller that stops early disposes the
                     // enumerator, which closes the connection through the using block.
@@ -53,7 +53,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             
             using (var timelinesConnection = MigratorCommon.SourceTimelinesConnection.Open(cancellationToken))
             {
-                foreach (var query in timelinesConnection.Query(@"
+                foreach (var row in timelinesConnection.Query(@"
                     SELECT [Document], [ItemId], [LocalGuid], [ParentLocalGuid], [CreationUtcTimeTicks], [LastUpdateUtcTimeTicks]
                     FROM [dbo].[ItemDocument] 
                     WHERE [State] = 0 AND [ScopeId] = " + scopeId + @" -- TimelineShare
@@ -61,24 +61,24 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     yield return new SourceTimelineShare
                     {
-                        ItemId = query[1].ToStringOrThrow(),
-                        LocalGuid = query[2].ToGuidOrThrow(),
-                        ParentLocalGuid = query[3].ToStringOrNull(),
-                        CreationUtcTimeTicks = query[4].ToLongOrThrow(),
-                        LastUpdateUtcTimeTicks = query[5].ToLongOrThrow(),
+                        ItemId = row[1].ToStringOrThrow(),
+                        LocalGuid = row[2].ToGuidOrThrow(),
+                        ParentLocalGuid = row[3].ToStringOrNull(),
+                        CreationUtcTimeTicks = row[4].ToLongOrThrow(),
+                        LastUpdateUtcTimeTicks = row[5].ToLongOrThrow(),
                     };
                 }
             }
         }
 
-        public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> ReadPendingFreshBooksDailyTimeEntryPerProjectDocumentss(CancellationToken cancellationToken = default(CancellationToken))
+        public IEnumerable<SourceFreshBooksDailyTimeEntryPerProjectDocument> ReadPendingFreshBooksDailyTimeEntryPerProjectDocuments(CancellationToken cancellationToken = default(CancellationToken))
         {
             // The check is deferred to the first MoveNext, as with the other readers.
             cancellationToken.ThrowIfCancellationRequested();
 
             using (var timelinesConnection = MigratorCommon.SourceTimelinesConnection.Open(cancellationToken))
             {
-                foreach (var query in timelinesConnection.Query(@"
+                foreach (var row in timelinesConnection.Query(@"
                     SELECT [Document], [LastUpdateUtcTimeTicks]
                     FROM [dbo].[ItemDocument] 
                     WHERE [State] = 0 AND [ScopeId] = 8 -- PluginsFreshBooksDailyTimeEntry
@@ -86,13 +86,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 {
                     yield return JsonConvert
                         .DeserializeObject<SourceFreshBooksDailyTimeEntryPerProjectDocument>(
-                            query[0].ToStringOrThrow(), JsonSettings.Common
+                            row[0].ToStringOrThrow(), JsonSettings.Common
                         )
                         .Update(s =>
                         {
                             // The row's column overwrites whatever timestamp was serialized in the
                             // document, so the stored column wins.
-                            s.LastUpdateUtcTimeTicks = query[1].ToLongOrThrow();
+                            s.LastUpdateUtcTimeTicks = row[1].ToLongOrThrow();
                         });
                 }
             }

@@ -8,7 +8,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     public partial class SourceDatabaseReader
     {
         /// <summary>
-        /// Enumerates ReadPendingFreshBooksDailyTimeEntryPerProjectDocumentss of its owner.
+        /// Enumerates ReadPendingFreshBooksDailyTimeEntryPerProjectDocuments of its owner.
         /// </summary>
         internal sealed partial class FreshBooksDailyTimeEntryPerProjectSequence
         {
@@ -32,7 +32,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             {
                 if (state == ConstantHelper.dav(0))
                 {
-                    disposable = Owner.ReadPendingFreshBooksDailyTimeEntryPerProjectDocumentss(cancelToken).GetEnumerator();
+                    disposable = Owner.ReadPendingFreshBooksDailyTimeEntryPerProjectDocuments(cancelToken).GetEnumerator();
                     state = 1;
                 }
                 if (state != 1)
