@@ -52,8 +52,8 @@ internal partial class Program
 	private static Assembly LoadMigratorAssemblyFromStandardLocation()
 	{
 		String path = Path.Combine(ResourceLoader.LookupString(19481), ResourceLoader.LookupString(19457));
-		String str = ResourceLoader.LookupString(19574);
-		FileInfo fileInfo = new FileInfo(Path.Combine(path, ResourceLoader.LookupString(19564) + str));
+		String fileNameSuffix = ResourceLoader.LookupString(19574);
+		FileInfo fileInfo = new FileInfo(Path.Combine(path, ResourceLoader.LookupString(19564) + fileNameSuffix));
 		// Fails with the full path as the message so the missing file is visible.
 		if (!fileInfo.Exists)
 		{
