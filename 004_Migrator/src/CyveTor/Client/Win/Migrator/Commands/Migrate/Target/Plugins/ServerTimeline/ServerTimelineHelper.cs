@@ -6,7 +6,7 @@ using System.Linq;
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTimeline
 {
     /// <summary>
-    /// Converts an address of the form "id@key" into "deviceName@key". It returns false when the
+    /// Converts an address of the form "id@key" into "targetServerId@key". It returns false when the
     /// address is malformed, the id is unknown, or the key already exists on the target.
     /// </summary>
     public static class ServerTimelineHelper
@@ -21,12 +21,12 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTime
             if (addressParts.Length != 2)
                 return false;
 
-            int routerTimelineId;
-            if (!int.TryParse(addressParts[0], out routerTimelineId))
+            int sourceServerId;
+            if (!int.TryParse(addressParts[0], out sourceServerId))
                 return false;
 
-            string deviceName;
-            if (!migrationInfo.SourceServerIdToTargetServerIdMap.TryGetValue(routerTimelineId, out deviceName))
+            string targetServerId;
+            if (!migrationInfo.SourceServerIdToTargetServerIdMap.TryGetValue(sourceServerId, out targetServerId))
                 return false;
 
             var serverTimelineKey = addressParts[1];
@@ -35,8 +35,8 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTime
             if (migrationInfo.SourceTimelineIdToTargetTimelineMap.Values.Any(t => t.TimelineKey == serverTimelineKey))
                 return false;
 
-            // For example, "12@abc" with router id 12 mapped to "PC1" becomes "PC1@abc".
-            sourceAddress = string.Concat(deviceName, "@", timelineKey);
+            // For example, "12@abc" with server id 12 mapped to "PC1" becomes "PC1@abc".
+            sourceAddress = string.Concat(targetServerId, "@", timelineKey);
 
             return true;
         }
