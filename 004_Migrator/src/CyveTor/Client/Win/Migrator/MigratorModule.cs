@@ -26,9 +26,8 @@ namespace CyveTor.Client.Win.Migrator
 		{
 			// Single controller for the whole run.
 			builder.RegisterType<ApplicationController>().SingleInstance();
-			// The snapshot interface resolves to whatever GlobalAppSettings instance the container
-			// holds; if that cast fails, consumers receive null.
-			builder.Register<IGlobalAppSettingsSnapshot>((IComponentContext c) => c.Resolve<GlobalAppSettings>() as IGlobalAppSettingsSnapshot);
+			// The snapshot interface resolves to the GlobalAppSettings instance the container holds.
+			builder.Register<IGlobalAppSettingsSnapshot>((IComponentContext c) => c.Resolve<GlobalAppSettings>());
 			// Opened once per container, so every database type below shares one
 			// SqlDocumentDatabase and one SqliteSequence-based connection.
 			builder.Register<SqlDocumentDatabase>((IComponentContext c) => c.Resolve<SqliteDocumentDatabaseProvider>().Open(c.Resolve<SqliteSequence>())).As<DocumentDatabase>().AsSelf().SingleInstance();
