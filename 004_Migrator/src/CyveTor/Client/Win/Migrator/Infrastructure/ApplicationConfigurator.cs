@@ -14,9 +14,9 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
     {
         private readonly List<Assembly> registeredAssemblies = new List<Assembly>();
 
-        private readonly Dictionary<object, List<Type>> instanacesToRegister = new Dictionary<object, List<Type>>();
+        private readonly Dictionary<object, List<Type>> instancesToRegister = new Dictionary<object, List<Type>>();
 
-        private bool registerServiceLocatorItself;
+        private bool isConfigured;
 
         public ApplicationConfigurator WithAssembly(Assembly assembly)
         {
@@ -51,10 +51,10 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
             List<Type> types;
             // Registering the same instance again adds to its list of service types, using the
             // dictionary's key equality. Duplicate types are kept.
-            if (!this.instanacesToRegister.TryGetValue(instance, out types))
+            if (!this.instancesToRegister.TryGetValue(instance, out types))
             {
                 types = new List<Type>();
-                this.instanacesToRegister.Add(instance, types);
+                this.instancesToRegister.Add(instance, types);
             }
 
             types.AddRange(serviceTypes);
@@ -66,7 +66,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
         {
             // The flag is set before the build, so a second Configure call throws even if the
             // first build failed.
-            if (registerServiceLocatorItself)
+            if (isConfigured)
             {
                 throw new InvalidOperationException("Already configured.");
             }
@@ -76,7 +76,7 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
             // building.
             IContainer container = null;
 
-            this.registerServiceLocatorItself = true;
+            this.isConfigured = true;
 
             var builder = new ContainerBuilder();
 
@@ -88,10 +88,9 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure
 
             // Instances are registered after assembly scanning. In Autofac the later registration
             // is the default, so these instances win over scanned components for the same service.
-            this.instanacesToRegister.Each(registration => builder.RegisterInstance(registration.Key).As(registration.Value.ToArray()));
+            this.instancesToRegister.Each(registration => builder.RegisterInstance(registration.Key).As(registration.Value.ToArray()));
 
-            var options = ContainerBuildOptions.None;
-            container = builder.Build(options);
+            container = builder.Build(ContainerBuildOptions.None);
 
             return new AutofacServiceLocator(container);
         }
