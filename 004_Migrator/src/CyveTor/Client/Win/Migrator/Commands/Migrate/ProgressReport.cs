@@ -9,7 +9,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
         #region Private Data Members
 
         private int _totalPercent;
-        private readonly List<ProgressStep> _reportInfo = new List<ProgressStep>();
+        private readonly List<ProgressStep> _steps = new List<ProgressStep>();
 
         internal class ProgressStep
         {
@@ -22,16 +22,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
         public System.Action<long> GetReporter(long totalValue, double totalPct)
         {
-            var reportInfo = new ProgressStep();
-            _reportInfo.Add(reportInfo);
+            var step = new ProgressStep();
+            _steps.Add(step);
 
-            return total =>
+            return value =>
             {
                 // Clamps to 0..totalValue, then scales to this step's share: totalValue 200,
-                // totalPct 40 and total 50 give weight 10.
-                reportInfo.Weight = Math.Max(Math.Min(total, totalValue), 0) * totalPct / totalValue;
+                // totalPct 40 and value 50 give weight 10.
+                step.Weight = Math.Max(Math.Min(value, totalValue), 0) * totalPct / totalValue;
                 // Sums all steps and truncates, so 39.9 reports as 39.
-                ReportPercent((int)_reportInfo.Sum(r => r.Weight));
+                ReportPercent((int)_steps.Sum(r => r.Weight));
             };
         }
 
@@ -42,7 +42,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
         public void Dispose()
         {
-            _reportInfo.Clear();
+            _steps.Clear();
         }
 
         #endregion
