@@ -112,9 +112,8 @@ ORDER BY EndTimeBookmarks.Utc";
 
                             // Each bookmark time is built from its stored Utc and Offset values.
                             // Rows come ordered by end time.
-                            var sourceActivity = new SourceActivity(CId(row[0]), CStrOrNull(row[1]), CNull(row[2]), CNull(row[3]),
+                            yield return new SourceActivity(CId(row[0]), CStrOrNull(row[1]), CNull(row[2]), CNull(row[3]),
                                 CDateTimeOffset(CLong(row[7]), CLong(row[8])), CDateTimeOffset(CLong(row[9]), CLong(row[10])), CStrOrNull(row[11]));
-                            yield return sourceActivity;
                         }
                     }
                 }

@@ -33,8 +33,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                     string serializedTimeSheet = Convert.ToString(timeValues[0], null);
                     // JsonSettings.Default is shared by all three readers so that stored JSON is
                     // restored with the same settings.
-                    var sourceTimeSheet = JsonConvert.DeserializeObject<SourceTimeSheet>(serializedTimeSheet, JsonSettings.Default);
-                    yield return sourceTimeSheet;
+                    yield return JsonConvert.DeserializeObject<SourceTimeSheet>(serializedTimeSheet, JsonSettings.Default);
                 }
             }
         }
@@ -46,12 +45,11 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             using (CommandBuilder.Begin(ResourceLoader.LookupString(23246), null))
             using (var connection = OpenConnection(cancellationToken))
             {
-                var sourceTagSources = CommandFactory.ExecuteRows(connection, sql);
-                foreach (object[] sourceTagValues in sourceTagSources)
+                var sourceTagShortcuts = CommandFactory.ExecuteRows(connection, sql);
+                foreach (object[] sourceTagShortcutValues in sourceTagShortcuts)
                 {
-                    string serializedSourceTagShortcut = Convert.ToString(sourceTagValues[0], null);
-                    var sourceTagShortcut = JsonConvert.DeserializeObject<SourceTagShortcut>(serializedSourceTagShortcut, JsonSettings.Default);
-                    yield return sourceTagShortcut;
+                    string serializedSourceTagShortcut = Convert.ToString(sourceTagShortcutValues[0], null);
+                    yield return JsonConvert.DeserializeObject<SourceTagShortcut>(serializedSourceTagShortcut, JsonSettings.Default);
                 }
             }
         }
@@ -70,8 +68,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
                 foreach (object[] sourceTagValues in sourceTagSources)
                 {
                     string serializedSourceTagSourceInstanceDocument = Convert.ToString(sourceTagValues[0], null);
-                    var sourceTagSourceInstanceDocument = JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(serializedSourceTagSourceInstanceDocument, JsonSettings.Default);
-                    yield return sourceTagSourceInstanceDocument;
+                    yield return JsonConvert.DeserializeObject<SourceTagSourceInstanceDocument>(serializedSourceTagSourceInstanceDocument, JsonSettings.Default);
                 }
             }
         }

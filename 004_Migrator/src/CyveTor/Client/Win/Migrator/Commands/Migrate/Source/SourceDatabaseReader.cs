@@ -274,8 +274,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 					cancellationToken.ThrowIfCancellationRequested();
 
 					string query = "SELECT COUNT(1) FROM Activities WHERE TimelineId = @TimelineId";
-					int count = connection.ExecuteScalar<int>(query, new KeyValuePair<string, object>("TimelineId", timelineId));
-					return count;
+					return connection.ExecuteScalar<int>(query, new KeyValuePair<string, object>("TimelineId", timelineId));
 				}
 			}
 		}
