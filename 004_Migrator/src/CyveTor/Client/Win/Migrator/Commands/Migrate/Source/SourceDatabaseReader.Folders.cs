@@ -38,7 +38,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
-        public IEnumerable<SourceFolder> GetFoldersAndActivityGroupsFromSource(CancellationToken cancellationToken, params int[] folderIds)
+        public IEnumerable<SourceFolder> GetSourceFoldersByIds(CancellationToken cancellationToken, params int[] folderIds)
         {
             cancellationToken.ThrowIfCancellationRequested();
             using (var sourceConnection = SourceSQLHelper.OpenSqlCeConnection(this, cancellationToken))

@@ -13,7 +13,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// As an iterator, nothing here runs until the caller starts enumerating. The connection
         /// stays open until enumeration ends or the enumerator is disposed.
         /// </summary>
-        public IEnumerable<SourceGroupList> GetGroups(CancellationToken cancellationToken, params int[] ids)
+        public IEnumerable<SourceGroupList> GetGroupListsOfTimelines(CancellationToken cancellationToken, params int[] timelineIds)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -24,14 +24,14 @@ FROM Groups
 
 INNER JOIN GroupLists ON Groups.GroupListId = GroupLists.GroupListId
 
-WHERE Groups.TimelineId IN ({string.Join(",", ids)})
+WHERE Groups.TimelineId IN ({string.Join(",", timelineIds)})
 ";
             using (QueryScope.Begin("Reading group lists", null))
             using (var connection = this.OpenConnection(cancellationToken))
             {
                 // Builds a map from each group list id to the ids of the timelines that hold a
                 // group in it. A list with several groups lists each timeline once per group.
-                var groupMap = connection.Exec(query)
+                var timelineIdsByGroupList = connection.Exec(query)
                     .Select(arg => new
                     {
                         GroupId = CId(arg[0]),
@@ -49,20 +49,20 @@ SELECT	GroupLists.GroupListId,
 		GroupLists.SequenceCode,
         GroupListTypeCode
 FROM	GroupLists
-WHERE	GroupLists.GroupListId IN (SELECT Groups.GroupListId FROM Groups WHERE Groups.TimelineId IN ({string.Join(",", ids)}))";
+WHERE	GroupLists.GroupListId IN (SELECT Groups.GroupListId FROM Groups WHERE Groups.TimelineId IN ({string.Join(",", timelineIds)}))";
 
                 // Rows are yielded while the connection is open, so a consumer that stops early
                 // must dispose the enumerator to close it.
                 foreach (var row in connection.Exec(query))
                 {
                     cancellationToken.ThrowIfCancellationRequested();
-                    yield return new SourceGroupList(CId(row[0]), (bool)row[1], CNull(row[2]), groupMap[CId(row[0])]);
+                    yield return new SourceGroupList(CId(row[0]), (bool)row[1], CNull(row[2]), timelineIdsByGroupList[CId(row[0])]);
                 }
 
             }
         }
 
-        public IEnumerable<SourceActivity> GetActivities(CancellationToken cancellationToken, int groupIndex)
+        public IEnumerable<SourceActivity> GetActivities(CancellationToken cancellationToken, int timelineId)
         {
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -94,7 +94,7 @@ ORDER BY EndTimeBookmarks.Utc";
                 IDisposable scope = QueryScope.Begin("Reading activities", null);
                 try
                 {
-                    using (var activitiesEnumerator = connection.Exec(query, new KeyValuePair<string, object>("timelineId", groupIndex)).GetEnumerator())
+                    using (var activitiesEnumerator = connection.Exec(query, new KeyValuePair<string, object>("timelineId", timelineId)).GetEnumerator())
                     {
                         while (activitiesEnumerator.MoveNext())
                         {
