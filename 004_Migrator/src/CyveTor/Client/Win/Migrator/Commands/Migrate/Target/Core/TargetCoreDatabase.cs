@@ -103,16 +103,16 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         /// <summary>
         /// The change table name is concatenated into the SQL text rather than bound as a
-        /// parameter, so changeLogkey must already be a valid table suffix. The sequence and
+        /// parameter, so changeLogKey must already be a valid table suffix. The sequence and
         /// content id are parameterised.
         /// </summary>
-        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogkey, int lastSequence, int contentId, CancellationToken cancellationToken)
+        public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogKey, int lastSequence, int contentId, CancellationToken cancellationToken)
         {
             using (WriteLine("CreateChangeRowAsync"))
             {
                 string sql = string.Concat(
                     "INSERT INTO ",
-                    ChangeLogTables.GetChangeTableName(changeLogkey),
+                    ChangeLogTables.GetChangeTableName(changeLogKey),
                     " (Sequence,ContentId) VALUES(@Sequence,@ContentId)");
 
                 return transaction.ExecuteNonQueryAsync(sql, new[]
