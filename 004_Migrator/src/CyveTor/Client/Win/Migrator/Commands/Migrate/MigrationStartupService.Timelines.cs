@@ -32,7 +32,7 @@ internal partial class MigrationStartupService
 	{
 		var orderClosure = new TimelineOrderClosure { owner = this, cancellationToken = cancellationToken };
 		var sourceTimelines = OrderTimelines(sourceDatabaseReader.GetTimelines(cancellationToken))
-			.Select(timeline => new { Timeline = timeline, ActivityCount = orderClosure.GetTimelineOrder(timeline) })
+			.Select(timeline => new { Timeline = timeline, ActivityCount = orderClosure.CountActivities(timeline) })
 			.OrderBy(pair => pair.ActivityCount).ToArray();
 		var totalCount = sourceTimelines.Sum(pair => pair.ActivityCount);
 		var activityIdMap = new Dictionary<int, int>();

@@ -99,7 +99,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             /// This sort key queries the source database once per timeline, so sorting N timelines
             /// costs N activity-count reads, each honoring the cancellation token.
             /// </summary>
-            internal int GetTimelineOrder(SourceTimeline timeline)
+            internal int CountActivities(SourceTimeline timeline)
             {
                 return owner.sourceDatabaseReader.CountActivities(timeline.TimelineId, cancellationToken);
             }
@@ -211,7 +211,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             /// This returns true when the group is in a folder, so groups passing this filter are the
             /// folder's groups.
             /// </summary>
-            internal bool IsGroupIdEmpty(SourceGroup group)
+            internal bool HasFolder(SourceGroup group)
             {
                 return group.FolderId.HasValue;
             }
@@ -220,7 +220,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
             /// FolderId.Value throws for a group without a folder; use this key only on groups that
             /// already passed the folder check.
             /// </summary>
-            internal int GroupIdSortKey(SourceGroup group)
+            internal int FolderIdSortKey(SourceGroup group)
             {
                 return group.FolderId.Value;
             }
