@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Oblatix.CyveTor.Mtc.Commands.Export;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.UserSettings.Dto.Common;
 
