@@ -146,9 +146,9 @@ namespace Oblatix.CyveTor.Mtc.Commands.Export
 			var lastReportedProgress = -1;
 			
 			await _messageClient.EnumerateAsync(new ExportActivityRequest(timelineSchema, fileName, fromDate, toDate,
-					fileDelimiter, orderAscending, queryText, showOvernightInactivity, false), (t, ct) =>
+					fileDelimiter, orderAscending, queryText, showOvernightInactivity, false), (progress, token) =>
 				{
-					ReportProgress(t.CurrentProgress, t.MaximumProgress);
+					ReportProgress(progress.CurrentProgress, progress.MaximumProgress);
 					return Task.FromResult(true);
 				}, cancellationToken).ConfigureAwait(false);
 
