@@ -68,9 +68,9 @@ namespace Oblatix.CyveTor.Mtc.Commands.Backup
 					arguments.BackupFileName ?? arguments.BackupName ?? "CyveTorCore",
 					arguments.BackupFileName == null ? Clock.DateTimeNow.Invoke() : (DateTime?) null, arguments.OverwriteOld,
 					arguments.NoOfBackupsToKeep, _applicationSettings.LocalSettings?.Password, 
-					format =>
+					message =>
 					{
-						Output.WriteLine(format);
+						Output.WriteLine(message);
 					}, arguments.DatabaseDirectory);
 			}
 			catch (Exception ex)
