@@ -4,9 +4,9 @@ using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace CyveTor.Client.Win.Migrator
 {
-	public class MigratorSettingsSourceSource : MemorySettingsSource, IDynamicSettingsSourceUpdater
+	public class MigratorSettingsSource : MemorySettingsSource, IDynamicSettingsSourceUpdater
 	{
-		public MigratorSettingsSourceSource(DynamicSettings settings) : base(settings)
+		public MigratorSettingsSource(DynamicSettings settings) : base(settings)
 		{
 		}
 
