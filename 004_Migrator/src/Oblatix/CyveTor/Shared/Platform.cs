@@ -69,7 +69,7 @@ namespace Oblatix.CyveTor.Shared
         }
     }
 
-    public static class StackTraceLogger
+    public static class ElapsedTimeLogger
     {
         public static IDisposable LogElapsedTime(string name) => Log.ProfileBlock(name, null);
     }

@@ -6,7 +6,7 @@ using System.Data;
 using System.Data.SqlServerCe;
 using System.Linq;
 using System.Threading;
-using static Oblatix.CyveTor.Shared.StackTraceLogger;
+using static Oblatix.CyveTor.Shared.ElapsedTimeLogger;
 
 namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
 {
