@@ -2,18 +2,13 @@ using System;
 using Oblatix.CyveTor.Shared.Logging;
 
 /// <summary>
-/// Named scopes of the migration steps; each is a profile block of the log.
+/// Named scopes of the migration steps and the source reads; each is a profile block of the log.
 /// </summary>
-internal static class CommandBuilder
+internal static class ProfileScope
 {
     public static IDisposable Begin(string name, object properties) => Log.ProfileBlock(name, properties);
 
     public static IDisposable BeginScope(string name, object properties) => Log.ProfileBlock(name, properties);
-}
-
-internal static class TimeMessage
-{
-    public static IDisposable Create(string name, object properties) => Log.ProfileBlock(name, properties);
 }
 
 internal static class Profiler

@@ -27,7 +27,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 			settings.Cancellation = cancellationToken;
 			settings.Transaction = transaction;
 
-			using (CommandBuilder.Begin(ResourceLoader.LookupString(19325), null))
+			using (ProfileScope.Begin(ResourceLoader.LookupString(19325), null))
 			{
 				var context = new MigrationContext();
 				context.Context = settings;
@@ -78,7 +78,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 				maxChangeId = folderChanges.Any() ? folderChanges.Max(ActivityPredicates.Instance.ChangeSortKeyAlt) : maxChangeId;
 				EnumerableHelper.Each(folderChanges, changeHandler);
 
-				var writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
+				var writeScope = ProfileScope.Begin(ResourceLoader.LookupString(19293), null);
 				Task pendingSave = null;
 				try
 				{
@@ -90,7 +90,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 						writeScope.Dispose();
 						writeScope = null;
 
-						using (CommandBuilder.Begin(ResourceLoader.LookupString(19279), null))
+						using (ProfileScope.Begin(ResourceLoader.LookupString(19279), null))
 						{
 							var activityChanges = CollectChanges(source.Key, schema, batch.ToArray(), folderIdMap, groupIdMap, groupListIdMap, nameMap, groupIdsByKey, groupListIdsByKey, activityIdMap, lastSequence, maxChangeId, cancellationToken);
 							// Keeps the first sequence found among schema or folder changes; it
@@ -102,7 +102,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 							EnumerableHelper.Each(activityChanges, changeHandler);
 						}
 
-						using (CommandBuilder.Begin(ResourceLoader.LookupString(19377), null))
+						using (ProfileScope.Begin(ResourceLoader.LookupString(19377), null))
 						{
 							// Waits for the previous batch's save before starting another, since
 							// both saves work on the same context change list and saved count.
@@ -114,7 +114,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 						// next batch overlaps with it; at most one save is in flight because the
 						// previous one is awaited first.
 						pendingSave = Task.Run(new Func<Task>(context.ProcessChangesAsync), cancellationToken);
-						writeScope = CommandBuilder.Begin(ResourceLoader.LookupString(19293), null);
+						writeScope = ProfileScope.Begin(ResourceLoader.LookupString(19293), null);
 					}
 				}
 				finally
@@ -126,13 +126,13 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate
 
 				// The save started for the last batch is still running after the loop and must
 				// finish before the final save reads the saved count.
-				using (CommandBuilder.Begin(ResourceLoader.LookupString(19377), null))
+				using (ProfileScope.Begin(ResourceLoader.LookupString(19377), null))
 				{
 					if (pendingSave != null)
 						await pendingSave.ConfigureAwait(false);
 				}
 
-				using (CommandBuilder.Begin(ResourceLoader.LookupString(19208), null))
+				using (ProfileScope.Begin(ResourceLoader.LookupString(19208), null))
 				{
 					// Final save for changes still held in the context, starting from the count
 					// already saved in the background.

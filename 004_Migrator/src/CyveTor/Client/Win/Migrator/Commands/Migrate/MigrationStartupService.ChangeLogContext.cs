@@ -96,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService {
         }
 
         internal async Task ProcessChangesAsync() {
-            using IDisposable _ = TimeMessage.Create("MergeHistoryOptimized", null);
+            using IDisposable _ = ProfileScope.Begin("MergeHistoryOptimized", null);
             var saveResult =
                 await Context.Owner.SaveChangesAsync(
                         Context.Transaction,

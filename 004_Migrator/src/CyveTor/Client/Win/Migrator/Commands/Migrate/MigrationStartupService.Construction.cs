@@ -99,7 +99,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private void ApplyTagShortcuts(ref Oblatix.CyveTor.Shared.DynamicSettings settings, CancellationToken cancellationToken)
     {
-        using (CommandBuilder.Begin(ResourceLoader.LookupString(18709), null))
+        using (ProfileScope.Begin(ResourceLoader.LookupString(18709), null))
         {
             TagShortcut[] tagShortcuts = sourceDatabaseReader.ReadTagShortcuts(cancellationToken);
             // An empty shortcut list leaves the key untouched, so any existing value in the target
@@ -113,7 +113,7 @@ internal partial class MigrationStartupService : IStartupService
 
     private void ApplyPinnedTags(ref Oblatix.CyveTor.Shared.DynamicSettings settings, CancellationToken cancellationToken)
     {
-        using (CommandBuilder.Begin(ResourceLoader.LookupString(18815), null))
+        using (ProfileScope.Begin(ResourceLoader.LookupString(18815), null))
         {
             PinnedTag[] pinnedTags = sourceDatabaseReader.ReadPinnedTags(cancellationToken);
             // Unlike the shortcuts, only null is skipped here, so an empty pinned-tag array is

@@ -16,7 +16,7 @@ internal partial class MigrationStartupService
     /// </summary>
     private async Task MigrateRecentSearchesAsync(MigrationInfo migration, CancellationToken cancellationToken)
     {
-        using (CommandBuilder.BeginScope(ResourceLoader.LookupString(18965), null))
+        using (ProfileScope.BeginScope(ResourceLoader.LookupString(18965), null))
         {
             TraceWriter.Write(TraceMessage.Format(ResourceLoader.LookupString(18944)));
             RecentSearches recentSearches = sourceDatabaseReader.ReadRecentSearches(migration, cancellationToken);
@@ -31,7 +31,7 @@ internal partial class MigrationStartupService
 
     private async Task MigrateQuickBooksSettingsAsync(CancellationToken cancellationToken)
     {
-        using (CommandBuilder.BeginScope(ResourceLoader.LookupString(19045), null))
+        using (ProfileScope.BeginScope(ResourceLoader.LookupString(19045), null))
         {
             TraceWriter.Write(TraceMessage.Format(ResourceLoader.LookupString(19036)));
             QuickBooksSettings quickBooksSettings = sourceDatabaseReader.ReadQuickBooksSettings(cancellationToken);
@@ -45,7 +45,7 @@ internal partial class MigrationStartupService
 
     private async Task MigrateDynamicSettingsAsync(MigrationInfo migration, CancellationToken cancellationToken)
     {
-        using (CommandBuilder.BeginScope(ResourceLoader.LookupString(19133), null))
+        using (ProfileScope.BeginScope(ResourceLoader.LookupString(19133), null))
         {
             TraceWriter.Write(TraceMessage.Format(ResourceLoader.LookupString(19118)));
             // Starts from a fresh DynamicSettings rather than reading one from the source; the
@@ -62,7 +62,7 @@ internal partial class MigrationStartupService
 
     private async Task MigrateTagsAsync(MigrationInfo migration, CancellationToken cancellationToken)
     {
-        using (CommandBuilder.BeginScope(ResourceLoader.LookupString(19096), null))
+        using (ProfileScope.BeginScope(ResourceLoader.LookupString(19096), null))
         {
             TraceWriter.Write(TraceMessage.Format(ResourceLoader.LookupString(19083)));
             var tagSourceTuples = sourceDatabaseReader.ReadTagSourceInstances(migration, cancellationToken);

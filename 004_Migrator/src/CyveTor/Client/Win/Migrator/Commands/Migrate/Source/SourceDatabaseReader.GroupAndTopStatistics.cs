@@ -18,7 +18,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceDbGroupStatistics> SelectGroupStatistics(CancellationToken ct)
         {
-            using (CommandBuilder.BeginScope(ResourceLoader.LookupString(22622), null))
+            using (ProfileScope.BeginScope(ResourceLoader.LookupString(22622), null))
             using (var connection = ConnectionOpener.Open(this, ct))
             {
                 // Checked once after opening so a cancellation raised while connecting stops
@@ -48,7 +48,7 @@ order by [Key]
 
         public IEnumerable<SourceDbTopStatistics> SelectTopStatistics(CancellationToken ct)
         {
-            using (CommandBuilder.BeginScope(ResourceLoader.LookupString(22622), null))
+            using (ProfileScope.BeginScope(ResourceLoader.LookupString(22622), null))
             using (var connection = ConnectionOpener.Open(this, ct))
             {
                 ct.ThrowIfCancellationRequested();
@@ -80,7 +80,7 @@ order by ts.Id
 
         public IEnumerable<SourceDbGroupStatisticsGroup> SelectGroupStatisticsGroups(CancellationToken ct)
         {
-            using (CommandBuilder.BeginScope(ResourceLoader.LookupString(23401), null))
+            using (ProfileScope.BeginScope(ResourceLoader.LookupString(23401), null))
             using (var connection = ConnectionOpener.Open(this, ct))
             {
                 ct.ThrowIfCancellationRequested();

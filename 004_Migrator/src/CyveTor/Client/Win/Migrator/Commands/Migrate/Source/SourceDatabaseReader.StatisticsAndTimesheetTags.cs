@@ -22,7 +22,7 @@ FROM tblStatistics
 
             // Both usings are released when the caller stops early, breaks out of the loop or an
             // exception is thrown, because disposing the iterator runs them.
-            using (CommandBuilder.Begin(nameof(ReadDbStatistics), null))
+            using (ProfileScope.Begin(nameof(ReadDbStatistics), null))
             using (var connection = GetOpenedSourceClientDbConnection(cancellationToken))
             {
                 // Checked once before the query runs so a cancelled token never starts the read.
@@ -57,7 +57,7 @@ INNER JOIN tblTag as tag ON tt.TimeSheetTagsTagId=tag.TagId
 ";
             // The scope and connection lifetime work the same way as in ReadDbStatistics and
             // depend on the caller enumerating the result.
-            using (CommandBuilder.Begin(nameof(ReadTimeSheetsTags), null))
+            using (ProfileScope.Begin(nameof(ReadTimeSheetsTags), null))
             using (var connection = GetOpenedSourceClientDbConnection(cancellationToken))
             {
                 cancellationToken.ThrowIfCancellationRequested();

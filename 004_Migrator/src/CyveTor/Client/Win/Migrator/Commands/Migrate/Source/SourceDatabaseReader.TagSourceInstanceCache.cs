@@ -11,7 +11,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
     {
         public IEnumerable<SourceTagSourceInstanceCacheDocument> GetTagSourceInstanceCacheDocuments(CancellationToken cancelToken)
         {
-            using (CommandBuilder.BeginScope(ResourceLoader.LookupString(22003), null))
+            using (ProfileScope.BeginScope(ResourceLoader.LookupString(22003), null))
             using (var connection = OpenConnection(cancelToken))
             {
                 cancelToken.ThrowIfCancellationRequested();

@@ -20,9 +20,9 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             string sql = "SELECT str FROM Schema_TimeSheets";
-            // The scope from CommandBuilder.Begin and the connection are both released together
+            // The scope from ProfileScope.Begin and the connection are both released together
             // when enumeration ends, including early exit from a foreach.
-            using (CommandBuilder.Begin(ResourceLoader.LookupString(23253), null))
+            using (ProfileScope.Begin(ResourceLoader.LookupString(23253), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 var timeSheets = CommandFactory.ExecuteRows(connection, sql);
@@ -42,7 +42,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             string sql = "SELECT str FROM Schema_TagShortcuts";
-            using (CommandBuilder.Begin(ResourceLoader.LookupString(23246), null))
+            using (ProfileScope.Begin(ResourceLoader.LookupString(23246), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 var sourceTagShortcuts = CommandFactory.ExecuteRows(connection, sql);
@@ -61,7 +61,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         {
             cancellationToken.ThrowIfCancellationRequested();
             string sql = "SELECT str FROM Schema_TagSources";
-            using (CommandBuilder.Begin(ResourceLoader.LookupString(21919), null))
+            using (ProfileScope.Begin(ResourceLoader.LookupString(21919), null))
             using (var connection = OpenConnection(cancellationToken))
             {
                 var sourceTagSources = CommandFactory.ExecuteRows(connection, sql);
