@@ -20,7 +20,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 .SetUpdatedUtcTime(x => x.UpdatedUtcTime, false));
         }
 
-        private static IDisposable WriteLine(string name) => Log.ProfileBlock(nameof(TargetCoreDatabase) + "." + name, null);
+        private static IDisposable ProfileBlock(string name) => Log.ProfileBlock(nameof(TargetCoreDatabase) + "." + name, null);
 
         /// <summary>
         /// Runs a statement on the target inside the transaction, with the value as its @Value
@@ -28,7 +28,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// </summary>
         public Task<int> ExecuteAsync(IDatabaseTransaction transaction, string sql, int value, CancellationToken cancellationToken)
         {
-            using (WriteLine("ExecuteAsync"))
+            using (ProfileBlock("ExecuteAsync"))
             {
                 return transaction.ExecuteNonQueryAsync(sql, new[] { DbQueryParameter.Create("Value", value) }, cancellationToken);
             }

@@ -21,7 +21,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         public async Task<SqlChangeLog> GetChangeLogAsync(IDatabaseTransaction transaction, string changeLogKey, CancellationToken cancellationToken)
         {
-            using (WriteLine("GetChangeLogAsync"))
+            using (ProfileBlock("GetChangeLogAsync"))
             {
                 var items = await documentDb.GetAsync<ChangeLogDto>(
                     transaction,
@@ -35,7 +35,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         public async Task<SqlChangeLog> UpdateChangeLogAsync(IDatabaseTransaction transaction, SqlChangeLog changeLog, CancellationToken cancellationToken)
         {
-            using (WriteLine("UpdateChangeLogAsync"))
+            using (ProfileBlock("UpdateChangeLogAsync"))
             {
                 // The stored document returned by the update is converted back to a change log,
                 // rather than the object that was passed in.
@@ -45,7 +45,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         public Task CreateEnvironmentDocumentAsync(IDatabaseTransaction transaction, string environmentId, CancellationToken cancellationToken)
         {
-            using (WriteLine("CreateEnvironmentDocumentAsync"))
+            using (ProfileBlock("CreateEnvironmentDocumentAsync"))
             {
                 // A document holding only the environment id is created inside the given
                 // transaction.
@@ -68,7 +68,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
                 return Task.FromResult((ViewTimeline)null);
             }
 
-            using (WriteLine("CreateViewTimelineAsync"))
+            using (ProfileBlock("CreateViewTimelineAsync"))
             {
                 ViewTimeline viewTimeline = new ViewTimeline()
                 {
@@ -87,7 +87,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
 
         public Task CreateContentRowAsync(IDatabaseTransaction transaction, string changeLogKey, int contentId, byte[] content, CancellationToken cancellationToken)
         {
-            using (WriteLine("CreateContentRowAsync"))
+            using (ProfileBlock("CreateContentRowAsync"))
             {
                 // Each change log has its own content table, which is resolved from the key. The
                 // row pairs contentId with the raw bytes, and the change row written afterwards
@@ -108,7 +108,7 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
         /// </summary>
         public Task CreateChangeRowAsync(IDatabaseTransaction transaction, string changeLogKey, int lastSequence, int contentId, CancellationToken cancellationToken)
         {
-            using (WriteLine("CreateChangeRowAsync"))
+            using (ProfileBlock("CreateChangeRowAsync"))
             {
                 string sql = string.Concat(
                     "INSERT INTO ",
