@@ -7,8 +7,8 @@ using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Server;
 
-// Obfuscated members called by ServerSettingsMigrator and SettingsServerDto. Nothing is decoded:
-// each one does only what the types at its call sites show.
+// Members with hidden names, called by ServerSettingsMigrator and SettingsServerDto: each one does
+// only what the types at its call sites show.
 public class p
 {
 }
