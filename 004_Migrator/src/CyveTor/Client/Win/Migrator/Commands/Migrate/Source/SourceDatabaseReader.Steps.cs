@@ -48,15 +48,15 @@ namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source
         /// <summary>
         /// Only the lists of migrated tag source instances are kept, under the instances' new ids.
         /// </summary>
-        public TagCombinationListDto[] ReadTagCombinationLists(Dictionary<int, int> tagIds, CancellationToken cancellationToken)
+        public TagCombinationListDto[] ReadTagCombinationLists(Dictionary<int, int> tagSourceInstanceIdMap, CancellationToken cancellationToken)
         {
-            if (tagIds.Count == 0)
+            if (tagSourceInstanceIdMap.Count == 0)
                 return new TagCombinationListDto[0];
             return GetTagSourceInstanceCacheDocuments(cancellationToken)
-                .Where(cache => tagIds.ContainsKey(cache.TagSourceInstanceId))
+                .Where(cache => tagSourceInstanceIdMap.ContainsKey(cache.TagSourceInstanceId))
                 .Select(cache => new TagCombinationListDto
                 {
-                    TagSourceInstanceId = tagIds[cache.TagSourceInstanceId],
+                    TagSourceInstanceId = tagSourceInstanceIdMap[cache.TagSourceInstanceId],
                     Combinations = (cache.Tags ?? new SourceTagSourceItem[0]).Select(item => new TagCombinationDto { Tags = item.Tags, Notes = item.Notes }).ToArray(),
                 })
                 .ToArray();
