@@ -80,15 +80,15 @@ namespace CyveTor.Client.Win.Migrator.Infrastructure {
 		}
 
 		public static IEnumerable<DateTime> GetDatesBetween(DateTime start, DateTime end, DayOfWeek[] daysOfWeek) {
-			// session starts at midnight but end keeps its time of day, so the end date is always
+			// day starts at midnight but end keeps its time of day, so the end date is always
 			// included. A null daysOfWeek yields every day. Dates are produced lazily, one per
 			// enumeration step.
-			for (var session = start.Date; session <= end; session = session.AddDays(1)) {
+			for (var day = start.Date; day <= end; day = day.AddDays(1)) {
 				if (daysOfWeek != null) {
-					if (!daysOfWeek.Contains(session.DayOfWeek))
+					if (!daysOfWeek.Contains(day.DayOfWeek))
 						continue;
 				}
-				yield return session;
+				yield return day;
 			}
 		}
 
