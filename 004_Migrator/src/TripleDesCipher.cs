@@ -20,9 +20,9 @@ internal static class TripleDesCipher
         var des = new TripleDESCryptoServiceProvider();
         var key = "E/Konceno89c djokgre".Select(x => (byte)x).Take(16).ToArray();
         var iv = "INekevbc".Select(x => (byte)x).ToArray();
-        var enc = des.CreateDecryptor(key, iv);
+        var dec = des.CreateDecryptor(key, iv);
         var encryptedBytes = Convert.FromBase64String(encrypted);
-        var clearBytes = enc.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
+        var clearBytes = dec.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);
         return Convert.ToBase64String(clearBytes);
     }
 }
