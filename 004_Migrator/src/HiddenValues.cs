@@ -41,12 +41,3 @@ internal static class EnumeratorFactory
     public static CyveTor.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader.FreshBooksDailyTimeEntryPerProjectSequence gow(int state) =>
         new CyveTor.Client.Win.Migrator.Commands.Migrate.Source.SourceDatabaseReader.FreshBooksDailyTimeEntryPerProjectSequence(state);
 }
-
-internal interface IDataProtection
-{
-    string Protect(string clear);
-
-    string Unprotect(string encrypted);
-
-    string? TryUnprotect(string? encrypted);
-}

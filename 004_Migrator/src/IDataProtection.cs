@@ -1,0 +1,8 @@
+internal interface IDataProtection
+{
+    string Protect(string clear);
+
+    string Unprotect(string encrypted);
+
+    string? TryUnprotect(string? encrypted);
+}
